@@ -2,6 +2,20 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 /// <summary>
+/// One row of the drop table: moves, the seven colour weights (scaled to a total of 1 by the
+/// loader) and the star and total scores.
+/// </summary>
+public class LEVELDROPPARAM
+{
+    public int nLevelID;
+    public int nMoves;
+    public float[] fElemProb = new float[7];
+    public float fStar1Score;
+    public float fStar2Score;
+    public float fStar3Score;
+    public float fTotalScore;
+}
+/// <summary>
 /// Singleton that parses the bundled drop table once, on first getInstance, and keeps one row per
 /// level ID.
 /// </summary>

@@ -6489,7 +6489,7 @@ namespace SODA
                     }
                 }
 
-            } while (listRandomIndexs.Count < LevelDataMapUtil.instance.m_nCurMoves);
+            } while (listRandomIndexs.Count < LevelDataMapUtil.instance.m_nCurMoves && listRandomIndexs.Count < max);
 
             m_tileMapInstance.handleMovesToPropTimer(0.2f, allBasicTiles, listRandomIndexs, 0);
 
