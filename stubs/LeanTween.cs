@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum LeanTweenType { notUsed, linear, easeOutQuad, easeInQuad, easeInOutQuad, easeInSine, easeOutSine, easeInOutSine, once, clamp, pingPong }
+public enum LeanTweenType { linear, easeInQuad, easeInOutSine, once, clamp, pingPong }
 
 public class LTBezierPath
 {
@@ -55,10 +55,10 @@ public class LTBezierPath
 
 public class LTDescr
 {
-	internal enum Kind { Move, MoveLocal, MovePath, Scale, Call }
+	internal enum Kind { Move, MovePath, Scale }
 	internal Kind m_kind;
 	internal GameObject m_go;
-	internal bool m_hasGo, m_started;
+	internal bool m_started;
 	internal Vector3 m_from, m_to;
 	internal LTBezierPath m_path;
 	internal float m_time, m_passed, m_delay, m_direction = 1f;
@@ -83,7 +83,6 @@ public class LTDescr
 		return this;
 	}
 	public LTDescr setLoopPingPong() { m_loopType = LeanTweenType.pingPong; if (m_loopCount == 0) m_loopCount = -1; return this; }
-	public LTDescr setLoopClamp() { m_loopType = LeanTweenType.clamp; if (m_loopCount == 0) m_loopCount = -1; return this; }
 
 	internal void Apply(float ratio)
 	{
@@ -92,7 +91,6 @@ public class LTDescr
 		switch (m_kind)
 		{
 			case Kind.Move: t.position = m_from + (m_to - m_from) * v; break;
-			case Kind.MoveLocal: t.localPosition = m_from + (m_to - m_from) * v; break;
 			case Kind.Scale: t.localScale = m_from + (m_to - m_from) * v; break;
 			case Kind.MovePath:
 				t.position = m_path.point(v);
@@ -110,10 +108,6 @@ public class LTDescr
 		switch (e)
 		{
 			case LeanTweenType.easeInQuad: return t * t;
-			case LeanTweenType.easeOutQuad: return -t * (t - 2f);
-			case LeanTweenType.easeInOutQuad: return t < 0.5f ? 2f * t * t : -1f + (4f - 2f * t) * t;
-			case LeanTweenType.easeInSine: return 1f - Mathf.Cos(t * Mathf.PI / 2f);
-			case LeanTweenType.easeOutSine: return Mathf.Sin(t * Mathf.PI / 2f);
 			case LeanTweenType.easeInOutSine: return -0.5f * (Mathf.Cos(Mathf.PI * t) - 1f);
 			default: return t;
 		}
@@ -130,7 +124,7 @@ public class LeanTween : MonoBehaviour
 
 	static LTDescr Add(GameObject go, LTDescr.Kind kind, Vector3 to, float time)
 	{
-		LTDescr d = new LTDescr { m_go = go, m_hasGo = go != null, m_kind = kind, m_to = to, m_time = time };
+		LTDescr d = new LTDescr { m_go = go, m_kind = kind, m_to = to, m_time = time };
 		s_tweens.Add(d);
 		return d;
 	}
@@ -143,10 +137,7 @@ public class LeanTween : MonoBehaviour
 		d.m_path = new LTBezierPath(to);
 		return d;
 	}
-	public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time) { return Add(gameObject, LTDescr.Kind.MoveLocal, to, time); }
 	public static LTDescr scale(GameObject gameObject, Vector3 to, float time) { return Add(gameObject, LTDescr.Kind.Scale, to, time); }
-	public static LTDescr delayedCall(float delayTime, Action callback) { return Add(null, LTDescr.Kind.Call, Vector3.zero, delayTime).setOnComplete(callback); }
-	public static LTDescr delayedCall(GameObject gameObject, float delayTime, Action callback) { return Add(gameObject, LTDescr.Kind.Call, Vector3.zero, delayTime).setOnComplete(callback); }
 
 	// No object: whether any tween runs.
 	public static bool isTweening(GameObject gameObject = null)
@@ -156,28 +147,25 @@ public class LeanTween : MonoBehaviour
 		return false;
 	}
 
-	public static void cancel(GameObject gameObject) { s_tweens.RemoveAll(d => d.m_go == (object)gameObject); }
-
 	// One frame of every tween; a tween whose object was destroyed is dropped without its callback.
 	internal static void Advance(float dt)
 	{
 		foreach (LTDescr d in s_tweens.ToArray())
 		{
 			if (!s_tweens.Contains(d)) continue;
-			if (d.m_hasGo && d.m_go == null) { s_tweens.Remove(d); continue; }
+			if (d.m_go == null) { s_tweens.Remove(d); continue; }
 			if (d.m_delay > 0f) { d.m_delay -= dt; continue; }
 			if (!d.m_started)
 			{
 				d.m_started = true;
 				if (d.m_kind == LTDescr.Kind.Move) d.m_from = d.m_go.transform.position;
-				else if (d.m_kind == LTDescr.Kind.MoveLocal) d.m_from = d.m_go.transform.localPosition;
 				else if (d.m_kind == LTDescr.Kind.Scale) d.m_from = d.m_go.transform.localScale;
 			}
 			d.m_passed += dt * d.m_direction;
 			bool end = d.m_direction > 0f ? d.m_passed >= d.m_time - 1e-5f : d.m_passed <= 1e-5f;
 			float ratio = d.m_time > 0f ? Mathf.Clamp01(d.m_passed / d.m_time) : 1f;
 			if (end) ratio = d.m_direction > 0f ? 1f : 0f;
-			if (d.m_kind != LTDescr.Kind.Call) d.Apply(ratio);
+			d.Apply(ratio);
 			if (!end) continue;
 			if (d.m_loopType == LeanTweenType.once || d.m_loopCount == 1)
 			{

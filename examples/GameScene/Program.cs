@@ -158,7 +158,7 @@ public static class Program
 			}
 			for (int i = 0; i < layer.Tiles.Length && i < width * height; ++i) {
 				Tile tile = layer.Tiles[i];
-				if (tile == null) {
+				if (tile == null || !tile.gameObject.activeSelf) {
 					continue;
 				}
 				string cell = cells[i / width, i % width];

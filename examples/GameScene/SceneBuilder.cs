@@ -44,7 +44,6 @@ public static class SceneBuilder
 
 		GameObject mask = new GameObject("BigBoardMoveMask");
 		mask.transform.SetParent(board.transform);
-		mask.AddComponent<SpriteRenderer>();
 		mask.SetActive(false);
 		util.m_goBigBoardMoveMask = mask;
 
@@ -64,7 +63,7 @@ public static class SceneBuilder
 		return sprites;
 	}
 
-	// The 16 cell-map pieces, one for each way the four neighbours of a cell can be on the board.
+	// The 16 cell-map pieces, in the order of TileMap.InitMetaCellMap's neighbour mask.
 	static string[] CellMapSpriteNames()
 	{
 		string[] names = new string[16];

@@ -484,7 +484,7 @@ namespace SODA
 						offset += clickPos;
 						neighbor.m_bStableFlag = false;
 						// Tiles that cannot move are left unstable and get no tween. If none of
-						// them can move, removeTileChain never runs.
+						// them can move, the chain is removed at once after this loop.
 						if (neighbor.isCanMove())
 						{
 							dStage1 = LeanTween.move(neighbor.gameObject, offset, 0.1f).setEase(LeanTweenType.easeInQuad);
@@ -501,6 +501,10 @@ namespace SODA
 										bRemoveChainFlag = true;
 									});
 						}
+					}
+					if (dStage1 == null)
+					{
+						removeTileChain(ref neighborTiles);
 					}
 				}
 				return true;

@@ -6039,15 +6039,15 @@ namespace SODA
             Vector3 target = gingerManTile.gameObject.transform.position;
             Vector3 oth = targetTile.gameObject.transform.position;
 
-            // Each tile is sent to its own current position, so these tweens only time the
-            // stable-flag reset. The visible swap comes from playGingermanJump.
-            LTDescr ltd = LeanTween.move(gingerManTile.gameObject, target, fTotalTime);
-            LTDescr otdd = LeanTween.move(targetTile.gameObject, oth, fTotalTime);
+            // The two tiles trade cells; the gingerman's effect jumps with it.
+            LTDescr ltd = LeanTween.move(gingerManTile.gameObject, oth, fTotalTime);
+            LTDescr otdd = LeanTween.move(targetTile.gameObject, target, fTotalTime);
 
             ltd.setOnComplete(setStableFlag).setOnCompleteParam(gingerManTile.gameObject);
             otdd.setOnComplete(setStableFlag).setOnCompleteParam(targetTile.gameObject);
 
-            targetTile.playGingermanJump(target, oth, fTotalTime);
+            gingerManTile.playGingermanJump(target, oth, fTotalTime);
+            swapTileInMemory(ref gingerManTile, ref targetTile);
         }
 
         /// <summary>

@@ -95,8 +95,8 @@ namespace SODA
 				{
 					int row = key / w, col = key % w;
 					bear.useGrids.Add(new Grid(row, col));
-					minRow = Mathf.Min(minRow, row); maxRow = Mathf.Max(maxRow, row);
-					minCol = Mathf.Min(minCol, col); maxCol = Mathf.Max(maxCol, col);
+					minRow = System.Math.Min(minRow, row); maxRow = System.Math.Max(maxRow, row);
+					minCol = System.Math.Min(minCol, col); maxCol = System.Math.Max(maxCol, col);
 				}
 				bear.grid = new Grid(minRow, minCol);
 				bear.width = maxCol - minCol + 1;
@@ -250,7 +250,8 @@ namespace SODA
 
 		/// <summary>
 		/// How many of a goal's pieces the layer holds: tiles whose tag starts with strTag (so "coc"
-		/// counts coc1 and coc2, "ice" ice1 and ice2), and for "bear" the number of bears.
+		/// counts coc1 and coc2, "ice" ice1 and ice2), for "bear" the number of bears, and for "jam"
+		/// the cells jam has still to cover (a map is done when jam or meta fills every cell).
 		/// </summary>
 		public int getTargetNums(TileLayer layer, string strTag)
 		{
@@ -259,9 +260,10 @@ namespace SODA
 			if (strTag == "bear")
 				return getTileGroups(layer).Count;
 			int n = 0;
-			foreach (Tile t in layer.Tiles)
+			for (int k = 0; k < layer.Tiles.Length; k++)
 			{
-				if (t != null && t.m_strTag.StartsWith(strTag))
+				Tile t = layer.Tiles[k];
+				if (strTag == "jam" ? t == null && !SodaUtil.isMetaGrid(k / (int)MapSize.x, k % (int)MapSize.x) : t != null && t.m_strTag.StartsWith(strTag))
 					n++;
 			}
 			return n;
@@ -346,7 +348,9 @@ namespace SODA
 
 		private void handleClick(LevelDataMapUtil util, Vector3 pos)
 		{
-			int nLevel = RamData.level;
+			// the guide follows the level that loaded, so a missing level's fallback to level 1
+			// gets level 1's guide
+			int nLevel = LevelDataMapUtil.instance.m_nLevelID;
 			// the guide info of levels 10 and 13: a tap closes it
 			if (m_bGuidTime && Util.getGuidCount(nLevel) == 0)
 			{
@@ -451,15 +455,20 @@ namespace SODA
 					return;
 			}
 			m_fStableTime += Time.deltaTime;
-			if (!m_bGridStableFlag)
+			if (m_nEndState == 0)
 			{
-				m_bGridStableFlag = true;
-				onSettle(util);
+				if (!m_bGridStableFlag)
+				{
+					m_bGridStableFlag = true;
+					onSettle(util);
+					return;
+				}
+				SodaUtil.NutRandomAni();
+				SodaUtil.gingerManRandomBlink();
 				return;
 			}
-			SodaUtil.NutRandomAni();
-			SodaUtil.gingerManRandomBlink();
-
+			// the end of the level goes on while the board is still, so it does not count as settled
+			m_bGridStableFlag = false;
 			if (m_nEndState == 1)
 			{
 				// the moves left have turned into boosters: now they fire, top row first
@@ -516,6 +525,7 @@ namespace SODA
 			{
 				m_nEndState = 1;
 				m_nWinRestMoves = util.m_nCurMoves;
+				m_bGridStableFlag = false;
 				startMovesToProp(util);
 			}
 			else if (util.m_nCurMapIndex < util.m_nTotalSubLevelNum - 1 && util.isSubLevelTargetCompleted())
@@ -628,6 +638,7 @@ namespace SODA
 			string strTag = tile.m_strTag;
 			layer.Tiles[key] = null;
 			m_fStableTime = 0f;
+			m_bNeedDrop = true;
 			playBreakSound(strLayer, strTag);
 			if (strLayer == "coc")
 			{
@@ -802,7 +813,8 @@ namespace SODA
 			if (tile != null && !tile.m_bStableFlag)
 				return;
 			m_listActiveProp5s.RemoveAt(0);
-			if (tile != null && !tile.m_bIsNeedRemove)
+			// a bomb armed twice has already gone off the first time
+			if (tile != null && !tile.m_bIsNeedRemove && tile.m_enumPropType == enumPROPTYPE.PropType_5)
 				SodaUtil.useProp(tile);
 		}
 
@@ -907,6 +919,7 @@ namespace SODA
 		private void showWin(LevelDataMapUtil util)
 		{
 			m_nEndState = 3;
+			m_bGridStableFlag = true;
 			int nLevel = util.m_nLevelID;
 			int nScore = util.m_nTotalScore;
 			int nStars = LevelDropParamLoader.getInstance().getStarByScore(nLevel, nScore);
@@ -924,6 +937,7 @@ namespace SODA
 		private void showFailed(LevelDataMapUtil util)
 		{
 			m_nEndState = 3;
+			m_bGridStableFlag = true;
 			Util.FLURRYPARAM fp = new Util.FLURRYPARAM();
 			fp.reset();
 			fp.nGameLevelID = util.m_nLevelID;
@@ -1080,7 +1094,7 @@ namespace SODA
 			yield return new WaitForSeconds(fDelay);
 			while (!m_bGridStableFlag)
 				yield return null;
-			int nLevel = RamData.level;
+			int nLevel = LevelDataMapUtil.instance.m_nLevelID;
 			if (nGuideIndex > 1)
 				LevelDataMapUtil.instance.initGuideMaskLayer(nGuideIndex);
 			m_goGuide = createGuidePanel(Util.getGuide2PanelPath(nLevel, nGuideIndex), Util.getGuideInfoPos(nLevel, nGuideIndex));

@@ -21,7 +21,7 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		Dictionary<int, object> m_params = new Dictionary<int, object>();
+		Dictionary<int, bool> m_params = new Dictionary<int, bool>();
 
 		public static int StringToHash(string name)
 		{
@@ -30,15 +30,7 @@ namespace UnityEngine
 			return h;
 		}
 		public void SetBool(int id, bool value) { m_params[id] = value; }
-		public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
-		public bool GetBool(int id) { object v; return m_params.TryGetValue(id, out v) && v is bool && (bool)v; }
-		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-		public void SetInteger(int id, int value) { m_params[id] = value; }
-		public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-		public int GetInteger(int id) { object v; return m_params.TryGetValue(id, out v) && v is int ? (int)v : 0; }
-		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-		public void SetTrigger(int id) { m_params[id] = true; }
-		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+		public bool GetBool(int id) { bool v; return m_params.TryGetValue(id, out v) && v; }
 	}
 
 	public class AudioSource : Behaviour
@@ -49,7 +41,6 @@ namespace UnityEngine
 		public float pitch { get; set; } = 1f;
 		public bool mute { get; set; }
 		public bool loop { get; set; }
-		public bool playOnAwake { get; set; }
 		public bool isPlaying { get { return m_endTime >= 0 && (loop || Host.s_time < m_endTime); } }
 
 		public void Play()
@@ -57,10 +48,6 @@ namespace UnityEngine
 			if (clip == null) return;
 			m_endTime = Host.s_time + clip.length;
 			Host.Record("sound " + clip.name);
-		}
-		public void PlayOneShot(AudioClip clip)
-		{
-			if (clip != null) Host.Record("sound " + clip.name);
 		}
 		public void Stop() { m_endTime = -1; }
 	}

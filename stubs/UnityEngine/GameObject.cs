@@ -26,7 +26,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return m_transform; } }
-		public GameObject gameObject { get { return this; } }
 		public string tag { get { return m_tag; } set { m_tag = value; } }
 		public int layer { get; set; }
 		public bool activeSelf { get { return m_active; } }
@@ -34,7 +33,6 @@ namespace UnityEngine
 		{
 			get { return !m_asset && !m_destroyed && m_active && (m_transform.m_parent == null || m_transform.m_parent.m_go.activeInHierarchy); }
 		}
-		public bool CompareTag(string tag) { return m_tag == tag; }
 
 		public void SetActive(bool value)
 		{
@@ -61,28 +59,18 @@ namespace UnityEngine
 			return null;
 		}
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public T[] GetComponents<T>()
-		{
-			List<T> l = new List<T>();
-			foreach (Component c in m_comps) if (!c.m_destroyed && c is T) l.Add((T)(object)c);
-			return l.ToArray();
-		}
+		// Depth first, active objects only, as in Unity.
 		public T GetComponentInChildren<T>()
 		{
-			T[] all = GetComponentsInChildren<T>(false);
-			return all.Length > 0 ? all[0] : default(T);
-		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-		{
-			List<T> l = new List<T>();
-			Collect(l, includeInactive);
-			return l.ToArray();
-		}
-		void Collect<T>(List<T> l, bool includeInactive)
-		{
-			if (!includeInactive && !activeInHierarchy) return;
-			foreach (Component c in m_comps) if (!c.m_destroyed && c is T) l.Add((T)(object)c);
-			foreach (Transform t in m_transform.m_children) t.m_go.Collect(l, includeInactive);
+			if (!activeInHierarchy) return default(T);
+			Component c = GetComponent(typeof(T));
+			if (c != null) return (T)(object)c;
+			foreach (Transform t in m_transform.m_children)
+			{
+				T found = t.m_go.GetComponentInChildren<T>();
+				if (found != null) return found;
+			}
+			return default(T);
 		}
 
 		// Only active objects of the scene are found, as in Unity.
@@ -103,24 +91,18 @@ namespace UnityEngine
 		public Transform transform { get { return m_go.m_transform; } }
 		public override string name { get { return m_go.name; } set { m_go.name = value; } }
 		public string tag { get { return m_go.tag; } set { m_go.tag = value; } }
-		public bool CompareTag(string tag) { return m_go.CompareTag(tag); }
-		public Component GetComponent(Type type) { return m_go.GetComponent(type); }
 		public T GetComponent<T>() { return m_go.GetComponent<T>(); }
-		public T[] GetComponents<T>() { return m_go.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return m_go.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_go.GetComponentsInChildren<T>(includeInactive); }
 	}
 
 	public class Behaviour : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool isActiveAndEnabled { get { return enabled && m_go.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.m_done = true; }
 		public void StopAllCoroutines() { Host.StopCoroutines(this); }
 	}
 
@@ -150,9 +132,9 @@ namespace UnityEngine
 		internal List<Transform> m_children = new List<Transform>();
 		public Vector3 localPosition { get; set; }
 		public Vector3 localScale { get; set; } = Vector3.one;
-		public Vector3 localEulerAngles { get; set; }
+		internal Vector3 localEulerAngles { get; set; }
 
-		public Vector3 lossyScale { get { return m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale); } }
+		internal Vector3 lossyScale { get { return m_parent == null ? localScale : Vector3.Scale(m_parent.lossyScale, localScale); } }
 		public Vector3 position
 		{
 			get { return m_parent == null ? localPosition : m_parent.position + Vector3.Scale(m_parent.lossyScale, localPosition); }
@@ -206,9 +188,5 @@ namespace UnityEngine
 		public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
 	}
 
-	public class RectTransform : Transform
-	{
-		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
-		public Vector2 sizeDelta { get; set; }
-	}
+	public class RectTransform : Transform { }
 }

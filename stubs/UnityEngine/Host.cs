@@ -304,7 +304,7 @@ namespace UnityEngine
 
 		static readonly object Skip = new object();
 
-		// Engine types copy all their state; game types copy what Unity serializes (public or [SerializeField] fields).
+		// Engine types copy all their state; game types copy what Unity serializes (public fields).
 		static void CopyFields(object from, object to, Type type, Dictionary<object, object> map)
 		{
 			for (Type t = type; t != null && t != typeof(Component) && t != typeof(Transform) && t != typeof(object); t = t.BaseType)
@@ -313,7 +313,7 @@ namespace UnityEngine
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-					if (!engine && !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+					if (!engine && !f.IsPublic) continue;
 					object v = CopyValue(f.GetValue(from), map, engine);
 					if (v != Skip) f.SetValue(to, v);
 				}
@@ -371,7 +371,6 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; }
 		public static float time { get { return (float)Host.s_time; } }
-		public static int frameCount { get { return Host.s_frame; } }
 	}
 
 	public static class Input
@@ -388,7 +387,6 @@ namespace UnityEngine
 	{
 		public static Camera main;
 		public bool orthographic;
-		public float orthographicSize = 5f;
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
 		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
 	}

@@ -6,8 +6,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { WindowsPlayer = 2, Android = 11, IPhonePlayer = 8, LinuxPlayer = 13 }
-
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
@@ -20,8 +18,6 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string loadedLevelName = "GameScene";
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static void LoadLevel(string name) { Host.Record("scene " + name); }
 		public static void OpenURL(string url) { Host.Record("url " + url); }
 	}
@@ -47,17 +43,11 @@ namespace UnityEngine
 
 		internal static void Reload() { s_values = null; }
 		static string Get(string key) { string v; return Values().TryGetValue(key, out v) ? v : null; }
-		static void Set(string key, string value) { Values()[key] = value; Save(); }
+		static void Set(string key, string value) { Values()[key] = value; }
 
-		public static bool HasKey(string key) { return Values().ContainsKey(key); }
-		public static void DeleteKey(string key) { Values().Remove(key); Save(); }
-		public static void DeleteAll() { Values().Clear(); Save(); }
 		public static int GetInt(string key, int defaultValue = 0) { int v; return int.TryParse(Get(key), NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { float v; return float.TryParse(Get(key), NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
 		public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
-		public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
-		public static void SetString(string key, string value) { Set(key, value.Replace("\n", " ")); }
 		public static void Save()
 		{
 			List<string> lines = new List<string>();

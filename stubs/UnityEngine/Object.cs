@@ -1,12 +1,8 @@
 // Stands in for the Unity engine: Object (null-compare of destroyed objects, Destroy, Instantiate) and the asset types.
-using System;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2 }
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class SerializeField : Attribute { }
+	public enum HideFlags { None = 0, HideInHierarchy = 1 }
 
 	public class Object
 	{
@@ -27,16 +23,11 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { Host.Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { Host.Destroy(obj, t); }
 		public static void DestroyObject(Object obj) { Host.Destroy(obj, 0f); }
-		public static void DestroyObject(Object obj, float t) { Host.Destroy(obj, t); }
 		public static void DontDestroyOnLoad(Object target) { }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Host.Clone(original); }
-		public static Object Instantiate(Object original) { return Host.Clone(original); }
 	}
 
-	public class ScriptableObject : Object
-	{
-		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
-	}
+	public class ScriptableObject : Object { }
 
 	public class TextAsset : Object
 	{
@@ -56,9 +47,6 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		public Shader shader { get; set; }
-		public Material() { }
-		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source) { shader = source.shader; name = source.name; }
 	}
 
 	public class AudioClip : Object
