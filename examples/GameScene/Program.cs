@@ -28,7 +28,8 @@ public static class Program
 		}
 		SceneBuilder.Build(level);
 		Host.Run(Config.LOADINGTIME + 0.5f);
-		Host.RunUntil(IsStill, 30);
+		// play is live, and a level with a guide shows it
+		Host.RunUntil(() => IsStill() && TileMap.GetInstance().m_enumGameStatus == enumGameStatus.STATUS_RUNNING && (!TileMap.GetInstance().m_bGuidTime || Guide() != null), 30);
 		Print();
 		string line;
 		while ((line = Console.ReadLine()) != null) {
@@ -106,6 +107,24 @@ public static class Program
 		return true;
 	}
 
+	// The guide panel on the Canvas, if one is open.
+	static Transform Guide()
+	{
+		foreach (Transform child in GameObject.Find("Canvas").transform) {
+			if (child.name.StartsWith("GuidInfo")) {
+				return child;
+			}
+		}
+		return null;
+	}
+
+	// The cell the guide's hand points at (Util.getGuideHandPos puts it 0.25 right of and 0.6 below the cell's centre).
+	static string HandCell(Vector3 position)
+	{
+		Vector2 cell = SodaUtil.TransformPositionToGridIndex(new Vector2(position.x - 0.25f, position.y + 0.6f));
+		return cell.x + " " + cell.y;
+	}
+
 	static PopPanel OpenPanel()
 	{
 		return PopPanel.mPopPanels.LastOrDefault(p => p != null);
@@ -132,8 +151,16 @@ public static class Program
 		TileMap map = TileMap.GetInstance();
 		if (util != null && map != null) {
 			Console.WriteLine(string.Format("level {0}  map {1}  moves {2}  score {3}", util.m_nLevelID, map.name, util.m_nCurMoves, util.m_nTotalScore));
+			if (map.m_bBigBoardFlag) {
+				Console.WriteLine(string.Format("window: cols {0}-{1} rows {2}-{3}", map.getSubBoardStartX(), map.getSubBoardEndX() - 1, map.getSubBoardStartY(), map.getSubBoardEndY() - 1));
+			}
 			Console.WriteLine("goals: " + string.Join("  ", util.m_targetInfoList.Select(t => t.key + " " + t.collectCount + "/" + t.targetCount)));
 			PrintBoard(map);
+		}
+		Transform guide = Guide();
+		if (guide != null) {
+			Transform hand = guide.FindChild("hand");
+			Console.WriteLine("guide " + guide.name.Replace("(Clone)", "") + (hand == null ? "" : ": tap " + HandCell(hand.position)));
 		}
 		PopPanel panel = OpenPanel();
 		if (panel != null) {
@@ -153,12 +180,12 @@ public static class Program
 		string[,] cells = new string[height, width];
 		foreach (TileLayer layer in map.TileLayers) {
 			string layerName = layer.name;
-			if (layerName == "dir" || layerName == "meta" || layerName == "noInit" || layerName == "nutInfo" || layerName == "boardNum" || layerName == "probability") {
+			if (layerName == "dir" || layerName == "meta" || layerName == "noInit" || layerName == "nutInfo" || layerName == "boardNum" || layerName == "probability" || layerName.StartsWith("guideLayer")) {
 				continue;
 			}
 			for (int i = 0; i < layer.Tiles.Length && i < width * height; ++i) {
 				Tile tile = layer.Tiles[i];
-				if (tile == null || !tile.gameObject.activeSelf) {
+				if (tile == null) {
 					continue;
 				}
 				string cell = cells[i / width, i % width];

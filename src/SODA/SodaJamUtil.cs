@@ -199,8 +199,8 @@ namespace SODA
 			Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(jam.m_nCol, jam.m_nRow));
 			jam.transform.position = new Vector3(pos.x, pos.y, 0f);
 			layerJam.Tiles[key] = jam;
-			LevelDataMapUtil.instance.m_targetParams.addJam();
 			LevelDataMapUtil.instance.addCollectTargetNum("jam", 1, 0);
+			LevelDataMapUtil.instance.m_targetParams.addJam();
 		}
 
 		static bool isInSubBoard(int row, int col)
