@@ -22,26 +22,7 @@ namespace SODA
 		/// </summary>
 		public static void checkRemoveBalloon(int key)
 		{
-			TileMap map = TileMap.GetInstance();
-			int width = (int)map.MapSize.x;
-			int row = key / width;
-			int col = key % width;
-			int[] rowOffsets = new int[] { 0, 0, -1, 1 };
-			int[] colOffsets = new int[] { -1, 1, 0, 0 };
-			for (int i = 0; i < 4; i++)
-			{
-				int r = row + rowOffsets[i];
-				int c = col + colOffsets[i];
-				if (r < map.getSubBoardStartY() || r >= map.getSubBoardEndY() || c < map.getSubBoardStartX() || c >= map.getSubBoardEndX())
-				{
-					continue;
-				}
-				int nKey = width * r + c;
-				if (isBalloonKey(nKey) && !SodaUtil.isNetTileKey(nKey))
-				{
-					SodaUtil.getLayerByName("elem").Tiles[nKey].m_bIsNeedRemove = true;
-				}
-			}
+			SodaPretzelUtil.markNeighbours(key, isBalloonKey);
 		}
 	}
 }

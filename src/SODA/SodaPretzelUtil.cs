@@ -27,6 +27,15 @@ namespace SODA
 		/// </summary>
 		public static void checkRemovePretzel(int key)
 		{
+			markNeighbours(key, isPretzelKey);
+		}
+
+		/// <summary>
+		/// Marks for removal the pieces beside key, in the window in play, that isKind picks and no
+		/// net covers.
+		/// </summary>
+		public static void markNeighbours(int key, System.Func<int, bool> isKind)
+		{
 			TileMap map = TileMap.GetInstance();
 			int width = (int)map.MapSize.x;
 			int row = key / width;
@@ -42,7 +51,7 @@ namespace SODA
 					continue;
 				}
 				int nKey = width * r + c;
-				if (isPretzelKey(nKey) && !SodaUtil.isNetTileKey(nKey))
+				if (isKind(nKey) && !SodaUtil.isNetTileKey(nKey))
 				{
 					SodaUtil.getLayerByName("elem").Tiles[nKey].m_bIsNeedRemove = true;
 				}

@@ -13,27 +13,11 @@ namespace SODA
 	{
 		public static void checkRainbowCake(ref List<Tile> tiles)
 		{
-			TileMap map = TileMap.GetInstance();
 			TileLayer layerElem = SodaUtil.getLayerByName("elem");
-			int width = (int)map.MapSize.x;
-			int[] rowOffsets = new int[] { 0, 0, -1, 1 };
-			int[] colOffsets = new int[] { -1, 1, 0, 0 };
-			for (int t = 0; t < tiles.Count; t++)
+			int width = (int)TileMap.GetInstance().MapSize.x;
+			foreach (Tile tile in tiles)
 			{
-				for (int i = 0; i < 4; i++)
-				{
-					int r = tiles[t].m_nRow + rowOffsets[i];
-					int c = tiles[t].m_nCol + colOffsets[i];
-					if (r < map.getSubBoardStartY() || r >= map.getSubBoardEndY() || c < map.getSubBoardStartX() || c >= map.getSubBoardEndX())
-					{
-						continue;
-					}
-					Tile cake = layerElem.Tiles[width * r + c];
-					if (null != cake && cake.isRainbowCake() && !SodaUtil.isNetTileKey(width * r + c))
-					{
-						cake.m_bIsNeedRemove = true;
-					}
-				}
+				SodaPretzelUtil.markNeighbours(width * tile.m_nRow + tile.m_nCol, delegate(int key) { return null != layerElem.Tiles[key] && layerElem.Tiles[key].isRainbowCake(); });
 			}
 		}
 	}
