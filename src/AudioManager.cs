@@ -58,7 +58,7 @@ public class AudioManager : MonoBehaviour {
 		}
 		Debug.LogWarning("Audio Source Pool passed limit of " + sfxPoolSize + ", stealing sound from first source");
 		// When every source is busy, sources are stolen in round-robin order by the counter, e.g.
-		// after 31 steals it has taken index 0 for the first and index 1 for the thirty-first.
+		// after 31 steals it has taken index 0 for the first and index 0 again for the thirty-first.
 		int index = mSoundIndex % sfxPoolSize;
 		mSfxAudioSourcePool[index].pitch = 1;
 		mSfxAudioSourcePool[index].volume = 1;

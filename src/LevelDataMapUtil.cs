@@ -211,6 +211,8 @@ public partial class LevelDataMapUtil : MonoBehaviour
 		// 0..Count-1.
 		int randomIndex = UnityEngine.Random.Range (0, nTotalLevelCount);
 		string strLevelName = listLevelNames [randomIndex];
+		// The parse below shows the guide masks of the level it reads.
+		m_nLevelID = nLevelID;
 
 		BinaryFormatter bf = new BinaryFormatter ();
 
@@ -458,7 +460,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 	/// </summary>
 	public void initGuideMaskLayer(int nGuideIndex)
 	{
-		int nLevelID = RamData.level;
+		int nLevelID = m_nLevelID;
 		bool isNeedGuideInfo = Util.isNeedGuideInfo (nLevelID);
 		if (!isNeedGuideInfo) {
 			return;
@@ -731,11 +733,11 @@ public partial class LevelDataMapUtil : MonoBehaviour
 			m_curTileMap.delayShowPreviewTarget (0.2f);
 
 
-			bool isNeedGuideInfo = Util.isNeedGuideInfo (RamData.level);
+			bool isNeedGuideInfo = Util.isNeedGuideInfo (m_nLevelID);
 			if (isNeedGuideInfo) {
 				// Levels 10 and 13 use the first guide style and set the guide-time flag; every
 				// other guided level uses the second style.
-				if (RamData.level == 10 || RamData.level == 13) {
+				if (m_nLevelID == 10 || m_nLevelID == 13) {
 					m_curTileMap.m_bGuidTime = true;
 					m_curTileMap.delayShowGuideInfo (2.2f);
 				} else {
@@ -893,6 +895,12 @@ public partial class LevelDataMapUtil : MonoBehaviour
 			totalMapHeight / 2.0f - y - 0.5f,
 			0.0f
 		);
+		// A single board has no flight: play starts on it at once.
+		if (nTotalBoardNum == 1) {
+			m_curTileMap.m_bBigBoardMovingFlag = false;
+			initBigBoardRunInfo ();
+			return;
+		}
 
 		// use the last board ,not the first
 		int nCurBigBoardNum = 4*(nTotalBoardNum-1);

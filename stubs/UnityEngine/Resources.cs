@@ -11,6 +11,7 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
+		// Art and sound are read once; text is read anew each time, so a file written while the game runs is seen.
 		static Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
@@ -67,7 +68,7 @@ namespace UnityEngine
 				o = new AudioClip { m_length = WavLength(File.ReadAllBytes(file)) };
 			if (o == null || !type.IsInstanceOfType(o)) return null;
 			o.name = Path.GetFileNameWithoutExtension(file);
-			s_cache[key] = o;
+			if (!(o is TextAsset)) s_cache[key] = o;
 			return o;
 		}
 
