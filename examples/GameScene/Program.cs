@@ -180,7 +180,7 @@ public static class Program
 		string[,] cells = new string[height, width];
 		foreach (TileLayer layer in map.TileLayers) {
 			string layerName = layer.name;
-			if (layerName == "dir" || layerName == "meta" || layerName == "noInit" || layerName == "nutInfo" || layerName == "boardNum" || layerName == "probability" || layerName.StartsWith("guideLayer")) {
+			if (layerName == "dir" || layerName == "meta" || layerName == "noInit" || layerName == "nutInfo" || layerName == "boardNum" || layerName == "probability" || layerName == "gingerPos" || layerName.StartsWith("guideLayer")) {
 				continue;
 			}
 			for (int i = 0; i < layer.Tiles.Length && i < width * height; ++i) {

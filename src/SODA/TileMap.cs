@@ -523,6 +523,7 @@ namespace SODA
 				return;
 			if (util.isLevelTargetFinished())
 			{
+				AudioManager.instance.PlayTobeWinSound();
 				m_nEndState = 1;
 				m_nWinRestMoves = util.m_nCurMoves;
 				m_bGridStableFlag = false;
@@ -544,7 +545,7 @@ namespace SODA
 
 		/// <summary>
 		/// After a clearing tap, once the board is still: blockers not hit this turn grow, gingermen
-		/// climb, wheels turn.
+		/// climb and the missing ones come back, wheels turn.
 		/// </summary>
 		private void turnEnd()
 		{
@@ -560,7 +561,37 @@ namespace SODA
 			{
 				SodaUtil.updateGingerman();
 			}
+			if (m_enumGameStatus == enumGameStatus.STATUS_RUNNING)
+				refreshGingermen();
 			SodaUtil.UpdateWheelElem();
+		}
+
+		// the level keeps Util.getRefreshGingerManValue gingermen: a missing one comes back on a
+		// "gingerPos" cell in place of its plain piece; a new one's update flag is set, so it
+		// climbs from the next turn
+		private void refreshGingermen()
+		{
+			TileLayer layerPos = SodaUtil.getLayerByName("gingerPos");
+			if (layerPos == null)
+				return;
+			TileLayer layerElem = SodaUtil.getLayerByName("elem");
+			int nMissing = Util.getRefreshGingerManValue(LevelDataMapUtil.instance.m_nLevelID) - SodaUtil.getCurLevelGingerMans();
+			for (int row = getSubBoardStartY(); row < getSubBoardEndY() && nMissing > 0; row++)
+			{
+				for (int col = getSubBoardStartX(); col < getSubBoardEndX() && nMissing > 0; col++)
+				{
+					int key = (int)(MapSize.x * row + col);
+					Tile t = layerElem.Tiles[key];
+					if (layerPos.Tiles[key] == null || t == null || !Util.isNeedScaleElem(t.m_strTag) || !t.isCanMove())
+						continue;
+					Tile man = SodaUtil.getTileByTag(SodaUtil.getRandomGingermanTag());
+					if (man == null)
+						return;
+					SodaUtil.replaceTileSrcToDes(t, ref man);
+					man.playGingermanBreath();
+					nMissing--;
+				}
+			}
 		}
 
 		// nuts on an exit cell ("nutOut" in the nutInfo layer, else the bottom row) and freed bears
@@ -627,19 +658,20 @@ namespace SODA
 				{
 					Tile tile = layer.Tiles[key];
 					if (tile != null && tile.m_bIsNeedRemove && tile.m_bStableFlag)
-						removeOneTile(tile, layer, key);
+						removeOneTile(tile, layer, key, true);
 				}
 			}
 		}
 
-		private void removeOneTile(Tile tile, TileLayer layer, int key)
+		private void removeOneTile(Tile tile, TileLayer layer, int key, bool bSound)
 		{
 			string strLayer = layer.gameObject.name;
 			string strTag = tile.m_strTag;
 			layer.Tiles[key] = null;
 			m_fStableTime = 0f;
 			m_bNeedDrop = true;
-			playBreakSound(strLayer, strTag);
+			if (bSound)
+				playBreakSound(strLayer, strTag);
 			if (strLayer == "coc")
 			{
 				if (strTag == "blackcoc")
@@ -744,12 +776,22 @@ namespace SODA
 				case "coc": AudioManager.instance.PlayChocolateBreakSound(); break;
 				case "net": case "netTerrain": AudioManager.instance.PlayNetBreakSound(); break;
 				case "trans": AudioManager.instance.PlayBeeGlueSound(); break;
-				case "cookie": AudioManager.instance.PlayBoxBreakSound(); break;
+				// cookie2 loses its loop, cookie1 (the box) breaks
+				case "cookie":
+					if (strTag == "cookie2")
+						AudioManager.instance.PlayCookieLoopBreakSound();
+					else
+						AudioManager.instance.PlayBoxBreakSound();
+					break;
+				case "elem":
+					if (strTag == "rainbowcake")
+						AudioManager.instance.PlayCakeBreakSound();
+					break;
 			}
 		}
 
 		/// <summary>
-		/// Removes a tile at once (a booster's hit).
+		/// Removes a tile at once (a booster's hit); the caller has played its sound.
 		/// </summary>
 		public void removeTile(GameObject go)
 		{
@@ -759,7 +801,7 @@ namespace SODA
 			{
 				if (layer.Tiles[key] == tile)
 				{
-					removeOneTile(tile, layer, key);
+					removeOneTile(tile, layer, key, false);
 					return;
 				}
 			}
@@ -936,6 +978,7 @@ namespace SODA
 
 		private void showFailed(LevelDataMapUtil util)
 		{
+			AudioManager.instance.PlayTobeFailSound();
 			m_nEndState = 3;
 			m_bGridStableFlag = true;
 			Util.FLURRYPARAM fp = new Util.FLURRYPARAM();
@@ -999,12 +1042,14 @@ namespace SODA
 		}
 
 		/// <summary>
-		/// The colour bomb's tile (obj, its GameObject) leaves the board when its scale tween ends.
+		/// The colour bomb's tile (obj, its GameObject) goes off and leaves the board when its scale
+		/// tween ends.
 		/// </summary>
 		public void removeProp5(object obj)
 		{
 			GameObject go = obj as GameObject;
 			Tile tile = go != null ? go.GetComponent<Tile>() : null;
+			AudioManager.instance.PlayColorBombSound();
 			if (tile != null)
 				SodaUtil.markTileNeedRemove(ref tile);
 		}
@@ -1059,13 +1104,14 @@ namespace SODA
 		// ---------------- the opening ----------------
 
 		/// <summary>
-		/// After the delay the level's goals are shown and play goes live.
+		/// After the delay the level's goals are shown with the intro sound and play goes live.
 		/// </summary>
 		public void delayShowPreviewTarget(float fDelay)
 		{
 			delayDo(fDelay, delegate
 			{
 				LevelDataMapUtil.instance.m_GameSceneUI.ShowTargetPreview();
+				AudioManager.instance.PlayIntroSound();
 				m_enumGameStatus = enumGameStatus.STATUS_RUNNING;
 			}, false);
 		}
