@@ -824,7 +824,9 @@ namespace SODA
 			LeanTween.scale(go, scale, 0.2f);
 		}
 
-		// the colour bomb's strikes have all arrived: the boosters that replaced struck pieces fire
+		// the colour bomb's strikes have all arrived and the net and netTerrain they broke have
+		// gone: the boosters that replaced struck pieces fire (a fish still under its net could
+		// not fly and would stay unstable)
 		private void finishProp5()
 		{
 			if (!m_bCheckUseProp5)
@@ -832,7 +834,7 @@ namespace SODA
 			TileLayer layerElem = SodaUtil.getLayerByName("elem");
 			foreach (Tile t in layerElem.Tiles)
 			{
-				if (t != null && !t.m_bUseProp5Complete)
+				if (t != null && (!t.m_bUseProp5Complete || t.m_bUsedProp5Flag && !t.isCanMove()))
 					return;
 			}
 			m_bCheckUseProp5 = false;
