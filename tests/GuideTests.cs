@@ -6,12 +6,6 @@ using Xunit;
 
 public class GuideTests
 {
-	// The open guide panel (GuidInfo2Panel or GuidInfoPanel), or null.
-	static Transform Guide()
-	{
-		return GameObject.Find("Canvas").transform.Cast<Transform>().FirstOrDefault(t => t.name.StartsWith("GuidInfo"));
-	}
-
 	static bool MaskShown(int step)
 	{
 		return LevelDataMapUtil.instance.m_mapGuideMaskTiles["guideMask" + step].All(t => t.gameObject.activeSelf);
@@ -25,7 +19,7 @@ public class GuideTests
 	static void AssertHandOn(int level, int step)
 	{
 		Vector2 hand = Util.getGuideHandPos(level, step);
-		Vector3 pos = Guide().FindChild("hand").position;
+		Vector3 pos = Player.Guide().FindChild("hand").position;
 		Assert.Equal(hand.x, pos.x, 3);
 		Assert.Equal(hand.y, pos.y, 3);
 	}
@@ -38,8 +32,8 @@ public class GuideTests
 		TileMap map = TileMap.GetInstance();
 		Assert.True(util.m_GameSceneUI.m_bTargetShown);
 		Assert.Equal(enumGameStatus.STATUS_RUNNING, map.m_enumGameStatus);
-		Assert.True(Host.RunUntil(() => Guide() != null, 5));
-		Assert.StartsWith("GuidInfo2Panel", Guide().name);
+		Assert.True(Host.RunUntil(() => Player.Guide() != null, 5));
+		Assert.StartsWith("GuidInfo2Panel", Player.Guide().name);
 		AssertHandOn(1, 1);
 		Assert.True(MaskShown(1));
 		Assert.False(util.m_GameSceneUI.m_bSettingButtonEnable);
@@ -49,14 +43,14 @@ public class GuideTests
 		TestGame.Tap(3, 3);
 		Assert.Equal(20, util.m_nCurMoves);
 		Assert.Equal(before, map.m_dictTileLayers["elem"].Tiles);
-		Assert.NotNull(Guide());
+		Assert.NotNull(Player.Guide());
 
 		TestGame.Tap(4, 3);
 		Assert.Equal(19, util.m_nCurMoves);
 		Assert.True(before[3 * 9 + 3] == null && before[3 * 9 + 4] == null && before[3 * 9 + 5] == null);
 		Assert.Equal(3, util.m_targetInfoList[0].collectCount);
 		Assert.False(map.m_bGuidTime);
-		Assert.Null(Guide());
+		Assert.Null(Player.Guide());
 		Assert.True(MaskHidden(1));
 		Assert.True(util.m_GameSceneUI.m_bSettingButtonEnable);
 
@@ -82,7 +76,7 @@ public class GuideTests
 		});
 		LevelDataMapUtil util = TestLevels.Start(2);
 		TileMap map = TileMap.GetInstance();
-		Assert.True(Host.RunUntil(() => Guide() != null, 5));
+		Assert.True(Host.RunUntil(() => Player.Guide() != null, 5));
 		AssertHandOn(2, 1);
 		Assert.True(MaskShown(1) && MaskHidden(2));
 
@@ -92,7 +86,7 @@ public class GuideTests
 		Assert.Equal(9, util.m_nCurMoves);
 		Assert.Equal(1, util.m_nOperateGuidNum);
 		Assert.True(map.m_bGuidTime);
-		Assert.True(Host.RunUntil(() => Guide() != null, 5));
+		Assert.True(Host.RunUntil(() => Player.Guide() != null, 5));
 		AssertHandOn(2, 2);
 		Assert.True(MaskHidden(1) && MaskShown(2));
 		Assert.False(util.m_GameSceneUI.m_bSettingButtonEnable);
@@ -103,7 +97,7 @@ public class GuideTests
 		Assert.Equal(8, util.m_nCurMoves);
 		Assert.False(map.m_bGuidTime);
 		Host.Run(1);
-		Assert.Null(Guide());
+		Assert.Null(Player.Guide());
 		Assert.True(MaskHidden(2));
 		Assert.True(util.m_GameSceneUI.m_bSettingButtonEnable);
 
@@ -129,12 +123,12 @@ public class GuideTests
 		Host.Run(0.1f);
 		Assert.True(tile != null);
 
-		Assert.True(Host.RunUntil(TestGame.IsStill, 30));
+		Assert.True(Host.RunUntil(Player.IsStill, 30));
 		Assert.Equal(enumGameStatus.STATUS_RUNNING, map.m_enumGameStatus);
 		Assert.True(util.m_GameSceneUI.m_bTargetShown);
 		Assert.True(util.m_GameSceneUI.m_bSettingButtonEnable);
 		Host.Run(3);
-		Assert.Null(Guide());
+		Assert.Null(Player.Guide());
 		Assert.False(map.m_bGuidTime);
 		TestGame.Tap(pair[0], pair[1]);
 		Assert.Equal(29, util.m_nCurMoves);
@@ -147,14 +141,14 @@ public class GuideTests
 		LevelDataMapUtil util = TestGame.Start(10);
 		TileMap map = TileMap.GetInstance();
 		Assert.True(map.m_bGuidTime);
-		Assert.True(Host.RunUntil(() => Guide() != null, 5));
-		Assert.StartsWith("GuidInfoPanel", Guide().name);
+		Assert.True(Host.RunUntil(() => Player.Guide() != null, 5));
+		Assert.StartsWith("GuidInfoPanel", Player.Guide().name);
 		Assert.False(util.m_GameSceneUI.m_bSettingButtonEnable);
 
 		int[] pair = BoardTests.Pair(0, 9);
 		Tile tile = TestGame.TileAt("elem", pair[0], pair[1]);
 		TestGame.Tap(pair[0], pair[1]);
-		Assert.Null(Guide());
+		Assert.Null(Player.Guide());
 		Assert.False(map.m_bGuidTime);
 		Assert.Equal(25, util.m_nCurMoves);
 		Assert.True(tile != null);
@@ -170,12 +164,12 @@ public class GuideTests
 	{
 		LevelDataMapUtil util = TestGame.Start(13);
 		Assert.Equal(1, util.m_nLevelID);
-		Assert.True(Host.RunUntil(() => Guide() != null, 5));
-		Assert.StartsWith("GuidInfo2Panel", Guide().name);
+		Assert.True(Host.RunUntil(() => Player.Guide() != null, 5));
+		Assert.StartsWith("GuidInfo2Panel", Player.Guide().name);
 		AssertHandOn(1, 1);
 		Assert.True(MaskShown(1));
 		TestGame.Tap(4, 3);
 		Assert.Equal(19, util.m_nCurMoves);
-		Assert.Null(Guide());
+		Assert.Null(Player.Guide());
 	}
 }

@@ -21,25 +21,9 @@ public class PanelTests
 		return PopPanel.mPopPanels.Last();
 	}
 
-	// As the start's `press`: the active Button named after the handler, under the open panel.
-	static Button Find(Transform parent, string name)
-	{
-		foreach (Transform child in parent) {
-			Button button = child.GetComponent<Button>();
-			if (child.name == name && button != null && child.gameObject.activeInHierarchy) {
-				return button;
-			}
-			button = Find(child, name);
-			if (button != null) {
-				return button;
-			}
-		}
-		return null;
-	}
-
 	static void Press(string handler)
 	{
-		Button button = Find(Top().transform, handler);
+		Button button = Player.FindButton(Top().transform, handler);
 		Assert.True(button != null, "no button " + handler);
 		button.onClick.Invoke();
 	}
@@ -120,7 +104,7 @@ public class PanelTests
 			Assert.Equal(Config.RATE_BONUS_GEM, DBHandler.instance.GetGemCount());
 			Assert.Equal(new List<string> { "OnPurchaseDoneNotifycation", "OnFeedbackRewardNotifycation" }, listener.heard);
 			// the last tab has no Next: the reward comes once a panel
-			Assert.True(Find(panel.transform, "OnNextClicked") == null);
+			Assert.True(Player.FindButton(panel.transform, "OnNextClicked") == null);
 
 			Press("OnRateBtnClicked");
 			Assert.Equal("url market://details?id=com.example.puzzle", Host.Records.Last());

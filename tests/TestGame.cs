@@ -37,32 +37,15 @@ static class TestGame
 		Reset(seed);
 		SceneBuilder.Build(level);
 		Host.Run(Config.LOADINGTIME + 0.5f);
-		Assert.True(Host.RunUntil(IsStill, 30), "the board never settled");
+		Assert.True(Host.RunUntil(Player.IsStill, 30), "the board never settled");
 		return LevelDataMapUtil.instance;
-	}
-
-	public static bool IsStill()
-	{
-		TileMap map = TileMap.GetInstance();
-		if (map == null || !map.m_bGridStableFlag || LeanTween.isTweening()) {
-			return false;
-		}
-		foreach (TileLayer layer in map.TileLayers) {
-			foreach (Tile tile in layer.Tiles) {
-				if (tile != null && (!tile.m_bStableFlag || tile.m_bIsNeedRemove)) {
-					return false;
-				}
-			}
-		}
-		return true;
 	}
 
 	public static void Tap(int col, int row)
 	{
-		Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(col, row));
-		Host.Click(new Vector3(pos.x, pos.y, 0));
+		Player.Tap(col, row);
 		Host.Run(0.1f);
-		Assert.True(Host.RunUntil(IsStill, 30), "the board never settled");
+		Assert.True(Host.RunUntil(Player.IsStill, 30), "the board never settled");
 	}
 
 	public static Tile TileAt(string layer, int col, int row)

@@ -54,7 +54,7 @@ static class TestLevels
 		Host.ResourcesRoot = s_root;
 		SceneBuilder.Build(level);
 		Host.Run(Config.LOADINGTIME + 0.5f);
-		Host.RunUntil(TestGame.IsStill, 30);
+		Host.RunUntil(Player.IsStill, 30);
 		return LevelDataMapUtil.instance;
 	}
 

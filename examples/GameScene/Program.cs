@@ -29,7 +29,7 @@ public static class Program
 		SceneBuilder.Build(level);
 		Host.Run(Config.LOADINGTIME + 0.5f);
 		// play is live, and a level with a guide shows it
-		Host.RunUntil(() => IsStill() && TileMap.GetInstance().m_enumGameStatus == enumGameStatus.STATUS_RUNNING && (!TileMap.GetInstance().m_bGuidTime || Guide() != null), 30);
+		Host.RunUntil(() => Player.IsStill() && TileMap.GetInstance().m_enumGameStatus == enumGameStatus.STATUS_RUNNING && (!TileMap.GetInstance().m_bGuidTime || Player.Guide() != null), 30);
 		Print();
 		string line;
 		while ((line = Console.ReadLine()) != null) {
@@ -52,19 +52,18 @@ public static class Program
 	{
 		switch (words[0]) {
 		case "tap":
-			Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(int.Parse(words[1]), int.Parse(words[2])));
-			Host.Click(new Vector3(pos.x, pos.y, 0));
+			Player.Tap(int.Parse(words[1]), int.Parse(words[2]));
 			Host.Run(0.1f);
 			break;
 		case "wait":
 			if (words.Length > 1) {
 				Host.Run(float.Parse(words[1], CultureInfo.InvariantCulture));
 			} else {
-				Host.RunUntil(IsStill, 60);
+				Host.RunUntil(Player.IsStill, 60);
 			}
 			break;
 		case "press":
-			Button button = OpenPanel() == null ? null : FindButton(OpenPanel().transform, words[1]);
+			Button button = OpenPanel() == null ? null : Player.FindButton(OpenPanel().transform, words[1]);
 			if (button == null) {
 				Console.WriteLine("no button " + words[1] + " on the open panel");
 				return true;
@@ -90,34 +89,6 @@ public static class Program
 		return true;
 	}
 
-	// The board is still when no piece is moving or waiting to be cleared.
-	static bool IsStill()
-	{
-		TileMap map = TileMap.GetInstance();
-		if (map == null || !map.m_bGridStableFlag || LeanTween.isTweening()) {
-			return false;
-		}
-		foreach (TileLayer layer in map.TileLayers) {
-			foreach (Tile tile in layer.Tiles) {
-				if (tile != null && (!tile.m_bStableFlag || tile.m_bIsNeedRemove)) {
-					return false;
-				}
-			}
-		}
-		return true;
-	}
-
-	// The guide panel on the Canvas, if one is open.
-	static Transform Guide()
-	{
-		foreach (Transform child in GameObject.Find("Canvas").transform) {
-			if (child.name.StartsWith("GuidInfo")) {
-				return child;
-			}
-		}
-		return null;
-	}
-
 	// The cell the guide's hand points at (Util.getGuideHandPos puts it 0.25 right of and 0.6 below the cell's centre).
 	static string HandCell(Vector3 position)
 	{
@@ -128,21 +99,6 @@ public static class Program
 	static PopPanel OpenPanel()
 	{
 		return PopPanel.mPopPanels.LastOrDefault(p => p != null);
-	}
-
-	static Button FindButton(Transform parent, string name)
-	{
-		foreach (Transform child in parent) {
-			Button button = child.GetComponent<Button>();
-			if (child.name == name && button != null && child.gameObject.activeInHierarchy) {
-				return button;
-			}
-			button = FindButton(child, name);
-			if (button != null) {
-				return button;
-			}
-		}
-		return null;
 	}
 
 	static void Print()
@@ -157,7 +113,7 @@ public static class Program
 			Console.WriteLine("goals: " + string.Join("  ", util.m_targetInfoList.Select(t => t.key + " " + t.collectCount + "/" + t.targetCount)));
 			PrintBoard(map);
 		}
-		Transform guide = Guide();
+		Transform guide = Player.Guide();
 		if (guide != null) {
 			Transform hand = guide.FindChild("hand");
 			Console.WriteLine("guide " + guide.name.Replace("(Clone)", "") + (hand == null ? "" : ": tap " + HandCell(hand.position)));
