@@ -5,18 +5,6 @@ using UnityEngine;
 /// </summary>
 public class EnterSelectLevel
 {
-	public static readonly EnterSelectLevel None = new EnterSelectLevel("None");
-	public static readonly EnterSelectLevel Retry = new EnterSelectLevel("Retry");
-
-	private string m_strName;
-
-	private EnterSelectLevel(string name)
-	{
-		m_strName = name;
-	}
-
-	public override string ToString()
-	{
-		return m_strName;
-	}
+	public static readonly EnterSelectLevel None = new EnterSelectLevel();
+	public static readonly EnterSelectLevel Retry = new EnterSelectLevel();
 }

@@ -11,7 +11,6 @@ public class LTBezierPath
 	float[] m_lengths;
 	const int Samples = 30;
 
-	public LTBezierPath() { }
 	public LTBezierPath(Vector3[] pts_) { setPoints(pts_); }
 
 	// As LeanTween reads them: groups of 4 = start, end control, start control, end.
@@ -61,7 +60,7 @@ public class LTDescr
 	internal bool m_started;
 	internal Vector3 m_from, m_to;
 	internal LTBezierPath m_path;
-	internal float m_time, m_passed, m_delay, m_direction = 1f;
+	internal float m_time, m_passed, m_direction = 1f;
 	internal int m_loopCount;
 	internal LeanTweenType m_ease = LeanTweenType.linear, m_loopType = LeanTweenType.once;
 	internal bool m_orient2d;
@@ -70,10 +69,8 @@ public class LTDescr
 	internal object m_onCompleteParam;
 
 	public LTDescr setEase(LeanTweenType easeType) { m_ease = easeType; return this; }
-	public LTDescr setDelay(float delay) { m_delay = delay; return this; }
 	public LTDescr setOnComplete(Action onComplete) { m_onComplete = onComplete; return this; }
 	public LTDescr setOnComplete(Action<object> onComplete) { m_onCompleteObject = onComplete; return this; }
-	public LTDescr setOnComplete(Action<object> onComplete, object onCompleteParam) { m_onCompleteObject = onComplete; m_onCompleteParam = onCompleteParam; return this; }
 	public LTDescr setOnCompleteParam(object onCompleteParam) { m_onCompleteParam = onCompleteParam; return this; }
 	public LTDescr setOrientToPath2d(bool doesOrient2d) { m_orient2d = doesOrient2d; return this; }
 	public LTDescr setRepeat(int repeat)
@@ -154,7 +151,6 @@ public class LeanTween : MonoBehaviour
 		{
 			if (!s_tweens.Contains(d)) continue;
 			if (d.m_go == null) { s_tweens.Remove(d); continue; }
-			if (d.m_delay > 0f) { d.m_delay -= dt; continue; }
 			if (!d.m_started)
 			{
 				d.m_started = true;

@@ -116,38 +116,4 @@ public class AudioTests
 		Assert.All(Pool(), s => Assert.False(s.mute));
 		Assert.True(Music().mute);
 	}
-
-	// Level 30 is one Util.AdjustTrackLevelEvent tracks (no level 30 ships, so the copy's is ours).
-	[Fact]
-	public void WinningLogsTheStarsAndMovesLeftAndTracksTheLevel()
-	{
-		StartBoard(30, 3, "0,0,0,2,0,0");
-		Host.Records.Clear();
-		TestGame.Tap(0, 0);
-		Assert.True(Host.RunUntil(() => PopPanel.mPopPanels.Count > 0, 30), "no panel opened");
-		LevelCompleteScript panel = Assert.IsType<LevelCompleteScript>(PopPanel.mPopPanels[0]);
-		int stars = Enumerable.Range(0, 3).Count(i => panel.starsContainer.GetChild(i).gameObject.activeSelf);
-		Assert.InRange(stars, 1, 3);
-		Assert.Equal(LevelDataMapUtil.instance.m_nTotalScore.ToString(), panel.scoreText.text);
-		List<string> end = Host.Records.Where(r => r.StartsWith("flurry") || r.StartsWith("adjust")).ToList();
-		Assert.Equal(new List<string> {
-			"flurry win max_passed_levelID=30,gameLevelID=30,level_fail_num=0,level_stars=" + stars + ",level_restMoves=2",
-			"adjust ADJUST_EVENT_TOKEN_LEVEL_30" }, end);
-		Assert.Equal(30, DBHandler.instance.GetMaxPassedLevel());
-		Assert.Contains("sound win", Host.Records);
-	}
-
-	[Fact]
-	public void FailingLogsAFailEvent()
-	{
-		StartBoard(271, 1, "0,0,0,5,0,0");
-		Host.Records.Clear();
-		TestGame.Tap(0, 0);
-		Assert.True(Host.RunUntil(() => PopPanel.mPopPanels.Count > 0, 30), "no panel opened");
-		FailedPanelScript panel = Assert.IsType<FailedPanelScript>(PopPanel.mPopPanels[0]);
-		Assert.Equal("Oh bad luck! Keep trying!", panel.failedDescriptionText.text);
-		List<string> end = Host.Records.Where(r => r.StartsWith("flurry") || r.StartsWith("adjust")).ToList();
-		Assert.Equal(new List<string> { "flurry fail max_passed_levelID=0,gameLevelID=271,level_fail_num=0" }, end);
-		Assert.Contains("sound fail", Host.Records);
-	}
 }

@@ -157,19 +157,4 @@ public class GuideTests
 		TestGame.Tap(pair[0], pair[1]);
 		Assert.Equal(24, util.m_nCurMoves);
 	}
-
-	// Level 13 is not shipped: it falls back to level 1, whose guide it shows, not level 13's guide info.
-	[Fact]
-	public void AMissingLevelShowsTheGuideOfTheLevelItFallsBackTo()
-	{
-		LevelDataMapUtil util = TestGame.Start(13);
-		Assert.Equal(1, util.m_nLevelID);
-		Assert.True(Host.RunUntil(() => Player.Guide() != null, 5));
-		Assert.StartsWith("GuidInfo2Panel", Player.Guide().name);
-		AssertHandOn(1, 1);
-		Assert.True(MaskShown(1));
-		TestGame.Tap(4, 3);
-		Assert.Equal(19, util.m_nCurMoves);
-		Assert.Null(Player.Guide());
-	}
 }

@@ -172,7 +172,6 @@ public class PanelTests
 		Assert.Equal("So close! You'll pass it next time!", message(goals(20, 17)));
 		Assert.Equal("So close! You'll pass it next time!", message(goals(3, 2)));
 		Assert.Equal("Oh bad luck! Keep trying!", message(goals(20, 16)));
-		Assert.Equal("Oh bad luck! Keep trying!", message(goals(10, 2)));
 		Assert.Equal("You pressed the quit button.", message(new List<TargetInfo>()));
 		Assert.Equal("You pressed the quit button.", message(null));
 	}

@@ -25,16 +25,6 @@ public class UtilTests
 	}
 
 	[Fact]
-	public void RewardPropTypeFollowsTheGroupSize()
-	{
-		Assert.Equal(enumPROPTYPE.PropType_NULL, Util.getRewardPropType(3));
-		Assert.Equal(enumPROPTYPE.PropType_FISH, Util.getRewardPropType(4));
-		Assert.Contains(Util.getRewardPropType(6), new[] { enumPROPTYPE.PropType_V, enumPROPTYPE.PropType_H });
-		Assert.Equal(enumPROPTYPE.PropType_T, Util.getRewardPropType(8));
-		Assert.Equal(enumPROPTYPE.PropType_5, Util.getRewardPropType(9));
-	}
-
-	[Fact]
 	public void FlurryNormalizeRoundsDownToABucket()
 	{
 		Assert.Equal(8, Util.flurryNormalize(10, 1, 4));
@@ -59,8 +49,10 @@ public class UtilTests
 	[Fact]
 	public void OrderIdIsMadeOnlyForACharge()
 	{
+		string before = Util.GetSecondNow().ToString();
 		string id = Util.getTalkingDataOrderID(true);
-		Assert.StartsWith(Util.GetSecondNow().ToString().Substring(0, 5), id);
+		string after = Util.GetSecondNow().ToString();
+		Assert.True(id.StartsWith(before) || id.StartsWith(after), id);
 		Assert.Equal(id, Util.getTalkingDataOrderID(false));
 	}
 

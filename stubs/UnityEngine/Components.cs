@@ -5,7 +5,6 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		public bool enabled { get; set; } = true;
 		public Material material { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingOrder { get; set; }
@@ -49,6 +48,5 @@ namespace UnityEngine
 			m_endTime = Host.s_time + clip.length;
 			Host.Record("sound " + clip.name);
 		}
-		public void Stop() { m_endTime = -1; }
 	}
 }

@@ -95,15 +95,11 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() { return m_go.GetComponentInChildren<T>(); }
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled { get; set; } = true;
-	}
+	public class Behaviour : Component { }
 
 	public class MonoBehaviour : Behaviour
 	{
 		public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
-		public void StopAllCoroutines() { Host.StopCoroutines(this); }
 	}
 
 	public class YieldInstruction { }
@@ -172,19 +168,11 @@ namespace UnityEngine
 
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
-		public Transform Find(string name)
+		public Transform FindChild(string name)
 		{
-			Transform t = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform found = null;
-				foreach (Transform c in t.m_children) if (c.m_go.name == part) { found = c; break; }
-				if (found == null) return null;
-				t = found;
-			}
-			return t;
+			foreach (Transform c in m_children) if (c.m_go.name == name) return c;
+			return null;
 		}
-		public Transform FindChild(string name) { return Find(name); }
 		public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
 	}
 

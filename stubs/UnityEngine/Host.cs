@@ -37,11 +37,10 @@ namespace UnityEngine
 			s_time = 0; s_frame = 0; s_clickPhase = 0;
 			Time.deltaTime = 0f;
 			Input.mousePosition = Vector3.zero;
-			Input.s_down = Input.s_up = Input.s_held = false;
+			Input.s_down = false;
 			GameObject cam = new GameObject("Main Camera");
 			cam.tag = "MainCamera";
 			Camera.main = cam.AddComponent<Camera>();
-			Camera.main.orthographic = true;
 		}
 
 		public static void Step(float dt = 1f / 60f)
@@ -49,16 +48,15 @@ namespace UnityEngine
 			s_frame++;
 			s_time += dt;
 			Time.deltaTime = dt;
-			Input.s_up = s_clickPhase == 2;
-			Input.s_down = Input.s_held = s_clickPhase == 1;
-			s_clickPhase = s_clickPhase == 1 ? 2 : 0;
+			Input.s_down = s_clickPhase == 1;
+			s_clickPhase = 0;
 
 			GameObject[] objs = s_objects.ToArray();
 			foreach (GameObject go in objs)
 				foreach (Component c in go.m_comps.ToArray())
 				{
 					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb != null && mb.m_awoken && !mb.m_started && mb.enabled && !mb.m_destroyed && go.activeInHierarchy)
+					if (mb != null && mb.m_awoken && !mb.m_started && !mb.m_destroyed && go.activeInHierarchy)
 					{
 						mb.m_started = true;
 						Call(mb, "Start");
@@ -68,7 +66,7 @@ namespace UnityEngine
 				foreach (Component c in go.m_comps.ToArray())
 				{
 					MonoBehaviour mb = c as MonoBehaviour;
-					if (mb != null && mb.m_started && mb.enabled && !mb.m_destroyed && go.activeInHierarchy) Call(mb, "Update");
+					if (mb != null && mb.m_started && !mb.m_destroyed && go.activeInHierarchy) Call(mb, "Update");
 				}
 			foreach (Coroutine co in s_coroutines.ToArray())
 			{
@@ -370,24 +368,19 @@ namespace UnityEngine
 	public static class Time
 	{
 		public static float deltaTime { get; internal set; }
-		public static float time { get { return (float)Host.s_time; } }
 	}
 
 	public static class Input
 	{
-		internal static bool s_down, s_up, s_held;
+		internal static bool s_down;
 		public static Vector3 mousePosition { get; internal set; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && s_down; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && s_up; }
-		public static bool GetMouseButton(int button) { return button == 0 && s_held; }
 	}
 
 	// Screen units = world units.
 	public class Camera : Behaviour
 	{
 		public static Camera main;
-		public bool orthographic;
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return position; }
-		public Vector3 WorldToScreenPoint(Vector3 position) { return position; }
 	}
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static Object[] LoadAll(string path) { return LoadAll<Object>(path); }
 		public static T[] LoadAll<T>(string path) where T : Object
 		{
 			List<T> l = new List<T>();
