@@ -106,7 +106,7 @@ public static class Program
 		LevelDataMapUtil util = LevelDataMapUtil.instance;
 		TileMap map = TileMap.GetInstance();
 		if (util != null && map != null) {
-			Console.WriteLine(string.Format("level {0}  map {1}  moves {2}  score {3}", util.m_nLevelID, map.name, util.m_nCurMoves, util.m_nTotalScore));
+			Console.WriteLine(string.Format("level {0}  map {1}  moves {2}  score {3}  gems {4}", util.m_nLevelID, map.name, util.m_nCurMoves, util.m_nTotalScore, DBHandler.instance.GetGemCount()));
 			if (map.m_bBigBoardFlag) {
 				Console.WriteLine(string.Format("window: cols {0}-{1} rows {2}-{3}", map.getSubBoardStartX(), map.getSubBoardEndX() - 1, map.getSubBoardStartY(), map.getSubBoardEndY() - 1));
 			}
