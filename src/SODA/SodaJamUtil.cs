@@ -90,7 +90,7 @@ namespace SODA
 			{
 				for (int j = col - r; j <= col + r; j++)
 				{
-					if (isInSubBoard(i, j))
+					if (TileMap.GetInstance().isInSubBoard(i, j))
 					{
 						delayGrowJam((int)(map.MapSize.x * i + j), 0f);
 					}
@@ -189,25 +189,13 @@ namespace SODA
 				return;
 			}
 			TileLayer layerJam = SodaUtil.getLayerByName("jam");
-			int width = (int)TileMap.GetInstance().MapSize.x;
 			Tile jam = SodaUtil.getTileByTag("jam");
-			jam.m_nRow = key / width;
-			jam.m_nCol = key % width;
-			jam.gameObject.name = "Tile_" + jam.m_nCol + "_" + jam.m_nRow;
+			// made on the elem layer, as getTileByTag places every tag it doesn't know
 			jam.transform.parent = layerJam.transform;
 			jam.GetComponent<SpriteRenderer>().sortingLayerName = layerJam.SortingLayer;
-			Vector2 pos = SodaUtil.GetGridIndexPosInWorldSpace(new Vector2(jam.m_nCol, jam.m_nRow));
-			jam.transform.position = new Vector3(pos.x, pos.y, 0f);
-			layerJam.Tiles[key] = jam;
+			TileMap.GetInstance().placeTile(jam, layerJam, key, jam.m_dirTag);
 			LevelDataMapUtil.instance.addCollectTargetNum("jam", 1, 0);
 			LevelDataMapUtil.instance.m_targetParams.addJam();
-		}
-
-		static bool isInSubBoard(int row, int col)
-		{
-			TileMap map = TileMap.GetInstance();
-			return row >= map.getSubBoardStartY() && row < map.getSubBoardEndY()
-				&& col >= map.getSubBoardStartX() && col < map.getSubBoardEndX();
 		}
 
 		// The column nOffset from the key's, up from the key's row and down from the next, as a
@@ -232,7 +220,7 @@ namespace SODA
 		static void growLine(int row, int col, int dRow, int dCol, bool bSingle)
 		{
 			int width = (int)TileMap.GetInstance().MapSize.x;
-			while (isInSubBoard(row, col))
+			while (TileMap.GetInstance().isInSubBoard(row, col))
 			{
 				int key = width * row + col;
 				bool bStop = bSingle ? SodaPretzelUtil.isNoNetPretzelKey(key) : SodaPretzelUtil.isPretzelKey(key);

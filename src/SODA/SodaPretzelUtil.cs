@@ -46,7 +46,7 @@ namespace SODA
 			{
 				int r = row + rowOffsets[i];
 				int c = col + colOffsets[i];
-				if (r < map.getSubBoardStartY() || r >= map.getSubBoardEndY() || c < map.getSubBoardStartX() || c >= map.getSubBoardEndX())
+				if (!map.isInSubBoard(r, c))
 				{
 					continue;
 				}

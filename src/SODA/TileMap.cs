@@ -228,8 +228,7 @@ namespace SODA
 			for (int i = 0; i < m_listCells.Count; i++)
 			{
 				int row = m_listCellKeys[i] / (int)MapSize.x, col = m_listCellKeys[i] % (int)MapSize.x;
-				m_listCells[i].SetActive(col >= getSubBoardStartX() && col < getSubBoardEndX()
-					&& row >= getSubBoardStartY() && row < getSubBoardEndY());
+				m_listCells[i].SetActive(isInSubBoard(row, col));
 			}
 		}
 
@@ -321,6 +320,11 @@ namespace SODA
 			return info == null ? (int)MapSize.y : info.m_nStarty + info.m_nHeight;
 		}
 
+		public bool isInSubBoard(int row, int col)
+		{
+			return row >= getSubBoardStartY() && row < getSubBoardEndY() && col >= getSubBoardStartX() && col < getSubBoardEndX();
+		}
+
 		// ---------------- the play loop ----------------
 
 		void Update()
@@ -369,7 +373,7 @@ namespace SODA
 				return;
 			Vector2 grid = SodaUtil.TransformPositionToGridIndex(pos);
 			int col = (int)grid.x, row = (int)grid.y;
-			if (col < getSubBoardStartX() || col >= getSubBoardEndX() || row < getSubBoardStartY() || row >= getSubBoardEndY())
+			if (!isInSubBoard(row, col))
 				return;
 			// during a guide step only the guided cell takes a tap
 			if (m_bGuidTime)
@@ -711,7 +715,7 @@ namespace SODA
 			collectTile(tile);
 		}
 
-		private void placeTile(Tile tile, TileLayer layer, int key, string strDirTag)
+		public void placeTile(Tile tile, TileLayer layer, int key, string strDirTag)
 		{
 			int row = key / (int)MapSize.x, col = key % (int)MapSize.x;
 			tile.m_nRow = row;
