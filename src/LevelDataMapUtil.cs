@@ -1586,11 +1586,12 @@ public partial class LevelDataMapUtil : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Always false on single-map levels. A map is cleared only when no nut1 is left on it, no bear
-	/// tile remains, and, for jam levels, every cell has jam or a meta tile.
+	/// Always false on single-map levels but a big board of several boards, where only the window
+	/// in play counts. A map is cleared only when no nut1 is left on it, no bear tile remains, and,
+	/// for jam levels, every cell has jam or a meta tile.
 	/// </summary>
 	public bool isSubLevelTargetCompleted(){
-		if (m_nTotalSubLevelNum < 2) {
+		if (m_nTotalSubLevelNum < 2 && m_nTotalSubBoardNum < 2) {
 			return false;
 		}
 		TileLayer layerElem = SodaUtil.getLayerByName("elem");
@@ -1603,6 +1604,9 @@ public partial class LevelDataMapUtil : MonoBehaviour
 
 		int nCount = (int)(m_curTileMap.MapSize.x * m_curTileMap.MapSize.y - 1.0f);
 		for (int i = nCount; i >= 0; i--) {
+			if (!m_curTileMap.isInSubBoard (i / (int)m_curTileMap.MapSize.x, i % (int)m_curTileMap.MapSize.x)) {
+				continue;
+			}
 			Tile tileBear = layerBear.Tiles [i];
 			Tile tileElem = layerElem.Tiles [i];
 			if (nutContainsKey) {

@@ -108,7 +108,7 @@ public static class Program
 		if (util != null && map != null) {
 			Console.WriteLine(string.Format("level {0}  map {1}  moves {2}  score {3}  gems {4}", util.m_nLevelID, map.name, util.m_nCurMoves, util.m_nTotalScore, DBHandler.instance.GetGemCount()));
 			if (map.m_bBigBoardFlag) {
-				Console.WriteLine(string.Format("window: cols {0}-{1} rows {2}-{3}", map.getSubBoardStartX(), map.getSubBoardEndX() - 1, map.getSubBoardStartY(), map.getSubBoardEndY() - 1));
+				Console.WriteLine(string.Format("window: cols {0}-{1} rows {2}-{3}{4}", map.getSubBoardStartX(), map.getSubBoardEndX() - 1, map.getSubBoardStartY(), map.getSubBoardEndY() - 1, map.m_bBigBoardMovingFlag ? " (moving)" : ""));
 			}
 			Console.WriteLine("goals: " + string.Join("  ", util.m_targetInfoList.Select(t => t.key + " " + t.collectCount + "/" + t.targetCount)));
 			PrintBoard(map);

@@ -325,6 +325,68 @@ namespace SODA
 			return row >= getSubBoardStartY() && row < getSubBoardEndY() && col >= getSubBoardStartX() && col < getSubBoardEndX();
 		}
 
+		// ---------------- the big board's window ----------------
+
+		// a big board without board markers: the window follows the nut down the map
+		private bool isNutScroll()
+		{
+			return m_bBigBoardFlag && m_listSubBoardInfos.Count == 0;
+		}
+
+		/// <summary>
+		/// The window of the nut scroll that holds the followed nut on its middle row, within the map.
+		/// </summary>
+		public Grid getNutWindowStart()
+		{
+			return new Grid(System.Math.Max(0, System.Math.Min(m_followNutTile.m_nRow - 4, m_nTotalMapHeight - 9)), m_gridSubBoardStart.nCol);
+		}
+
+		/// <summary>
+		/// The map's position that centres the 9x9 window starting at gridStart on the origin, as
+		/// the opening puts each board.
+		/// </summary>
+		public Vector3 getWindowPos(Grid gridStart)
+		{
+			return new Vector3(m_nTotalMapWidth / 2f - (gridStart.nCol + 4) - 0.5f, m_nTotalMapHeight / 2f - (gridStart.nRow + 4) - 0.5f, transform.position.z);
+		}
+
+		// where the window goes next, if it moves: on to the next board once this one's share of
+		// the goals is done, or, in the nut scroll, down until the followed nut, below its middle
+		// row, is on that row
+		private bool getNextWindow(LevelDataMapUtil util, out int nBoard, out Grid gridStart)
+		{
+			nBoard = m_nCurSubBoardIndex;
+			gridStart = m_gridSubBoardStart;
+			if (isNutScroll())
+			{
+				if (m_followNutTile == null || m_followNutTile.m_nRow >= getSubBoardStartY() + 4 || getSubBoardStartY() == 0)
+					return false;
+				gridStart = getNutWindowStart();
+				return true;
+			}
+			if (!m_bBigBoardFlag || ++nBoard >= m_listSubBoardInfos.Count || !util.isSubLevelTargetCompleted())
+				return false;
+			gridStart = new Grid(m_listSubBoardInfos[nBoard].m_nStarty, m_listSubBoardInfos[nBoard].m_nStartx);
+			return true;
+		}
+
+		// play waits while the map slides the next window to the origin (1.5 s), then goes on there
+		// with the moves left
+		private void moveWindow(LevelDataMapUtil util, int nBoard, Grid gridStart)
+		{
+			m_bBigBoardMovingFlag = true;
+			m_bGridStableFlag = false;
+			util.m_goBigBoardMoveMask.SetActive(true);
+			LeanTween.move(gameObject, getWindowPos(gridStart), 1.5f).setEase(LeanTweenType.easeInOutSine).setOnComplete(delegate()
+			{
+				m_nCurSubBoardIndex = nBoard;
+				m_gridSubBoardStart = gridStart;
+				InitBigBoardCellMap();
+				util.m_goBigBoardMoveMask.SetActive(false);
+				m_bBigBoardMovingFlag = false;
+			});
+		}
+
 		// ---------------- the play loop ----------------
 
 		void Update()
@@ -525,6 +587,8 @@ namespace SODA
 			}
 			if (m_nEndState != 0)
 				return;
+			int nBoard;
+			Grid gridStart;
 			if (util.isLevelTargetFinished())
 			{
 				AudioManager.instance.PlayTobeWinSound();
@@ -536,6 +600,10 @@ namespace SODA
 			else if (util.m_nCurMapIndex < util.m_nTotalSubLevelNum - 1 && util.isSubLevelTargetCompleted())
 			{
 				util.playNextSubLevel();
+			}
+			else if (getNextWindow(util, out nBoard, out gridStart))
+			{
+				moveWindow(util, nBoard, gridStart);
 			}
 			else if (util.m_nCurMoves <= 0)
 			{
@@ -598,8 +666,9 @@ namespace SODA
 			}
 		}
 
-		// nuts on an exit cell ("nutOut" in the nutInfo layer, else the bottom row) and freed bears
-		// are collected
+		// nuts on an exit cell ("nutOut" in the nutInfo layer, else the window's bottom row; in the
+		// nut scroll a window above the map's bottom moves first) and freed bears are collected; a
+		// followed nut that is out hands on to the next
 		private bool collectNutsAndBears()
 		{
 			bool bFound = false;
@@ -611,9 +680,11 @@ namespace SODA
 				if (tile == null || !tile.m_strTag.Contains("nut"))
 					continue;
 				Tile info = layerNutInfo != null ? layerNutInfo.Tiles[key] : null;
-				if (info != null ? info.m_strTag != "nutOut" : tile.m_nRow != getSubBoardStartY())
+				if (info != null ? info.m_strTag != "nutOut" : tile.m_nRow != getSubBoardStartY() || isNutScroll() && getSubBoardStartY() > 0)
 					continue;
 				layerElem.Tiles[key] = null;
+				if (tile == m_followNutTile)
+					m_followNutTile = LevelDataMapUtil.instance.getFollowNutTile();
 				collectTile(tile);
 				AudioManager.instance.PlayTargetCollectedSound();
 				bFound = true;
