@@ -967,8 +967,7 @@ namespace SODA
                             return false;
                         }
                     }
-                    // nCol is used here, not col, so the head test looks at the starting column.
-                    if (i == 0 && isCanDropGrid(row, nCol))
+                    if (i == 0 && isCanDropGrid(row, col))
                     {
                         return false;
                     }
@@ -1640,7 +1639,7 @@ namespace SODA
                     }
                     else
                     {
-                        pos += new Vector3(0, changeValue);
+                        pos += new Vector3(changeValue, 0);
                     }
                 }
                 else
@@ -2368,7 +2367,7 @@ namespace SODA
                         }
 
                         bool isCustomProb = false;
-                        if (null != layerProb)
+                        if (null != layerProb && !hasNut && !isNeedCreateProp6Flag)
                         {
                             Tile tileProb = layerProb.Tiles[rowCol];
                             if (null != tileProb)
@@ -2378,8 +2377,8 @@ namespace SODA
                                 int chagnce = Random.Range(0, 100);
                                 // Per-cell custom chances come from the probability layer.
                                 // Example: m_mapCustomProb["fishProb"] = 30 gives a fish piece on
-                                // about 30% of spawns there. This can override a nut or bonus
-                                // piece picked just above.
+                                // about 30% of spawns there, unless a nut or bonus piece was
+                                // picked just above.
                                 if (chagnce < chagnceValue)
                                 {
                                     isCustomProb = true;
@@ -5498,18 +5497,17 @@ namespace SODA
                             continue;
                         }
 
+                        // The entries were added row by row over the sub-board above.
+                        int nIndex = (listKey[k] / (int)m_tileMapInstance.MapSize.x - subBoardStartY) * (subBoardEndX - subBoardStartX) + listKey[k] % (int)m_tileMapInstance.MapSize.x - subBoardStartX;
                         if ((int)elemTmp.m_enumPropType != 0)
                         {
-                            // listJointInfos is indexed by key, which holds only while the
-                            // sub-board starts at (0,0) and spans the full map width. The entries
-                            // were added in key order above.
-                            listJointInfos[listKey[k]].nJointValue += 1;
+                            listJointInfos[nIndex].nJointValue += 1;
                         }
                         else
                         {
-                            listJointInfos[listKey[k]].nJointValue += 10;
+                            listJointInfos[nIndex].nJointValue += 10;
                         }
-                        listJointInfos[listKey[k]].nKey = listKey[k];
+                        listJointInfos[nIndex].nKey = listKey[k];
                     }
 
                 }
@@ -5820,9 +5818,7 @@ namespace SODA
                 return;
             }
 
-            // With an int upper bound of count-1 the last nut is never chosen. A single nut still
-            // gives index 0.
-            int index = Random.Range(0, count - 1);
+            int index = Random.Range(0, count);
             nutTiles[index].playNutAni();
         }
 
@@ -6471,6 +6467,15 @@ namespace SODA
             // Random.Range(0, max) never returns the last index, so the final basic piece is never
             // picked.
             int max = allBasicTiles.Count - 1;
+            // Pieces under a fish's aim are never picked, so the picks stop at the others.
+            int nEnable = 0;
+            for (int i = 0; i < max; ++i)
+            {
+                if (!isFishTargetGrid((int)(LevelDataMapUtil.instance.m_curTileMap.MapSize.x * allBasicTiles[i].m_nRow + allBasicTiles[i].m_nCol)))
+                {
+                    ++nEnable;
+                }
+            }
 
 			// The generator is reseeded from the clock, so picks repeat within the same second.
 			Random.seed = Util.GetSecondNow();
@@ -6489,7 +6494,7 @@ namespace SODA
                     }
                 }
 
-            } while (listRandomIndexs.Count < LevelDataMapUtil.instance.m_nCurMoves && listRandomIndexs.Count < max);
+            } while (listRandomIndexs.Count < LevelDataMapUtil.instance.m_nCurMoves && listRandomIndexs.Count < nEnable);
 
             m_tileMapInstance.handleMovesToPropTimer(0.2f, allBasicTiles, listRandomIndexs, 0);
 
