@@ -80,6 +80,7 @@ public class LevelCompleteScript : PopPanel
 
     public void OnShareClicked()
     {
+        PopPanel.mPopPanels.Clear();
         Application.LoadLevel("GameScene");
     }
 

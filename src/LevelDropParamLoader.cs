@@ -55,7 +55,7 @@ public class LevelDropParamLoader
         // The loop starts at 2, so the first two lines are headers and are never parsed.
         for (int i = 2; i < nTotalCount; i++)
         {
-            if (values[i] == string.Empty)
+            if (values[i].Trim() == string.Empty)
             {
                 continue;
             }

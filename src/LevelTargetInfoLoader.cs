@@ -65,7 +65,7 @@ public class LevelTargetInfoLoader
         int nTotalCount = values.Length;
         for (int i = 2; i < nTotalCount; i++)
         {
-            if (values[i] == string.Empty)
+            if (values[i].Trim() == string.Empty)
             {
                 continue;
             }
@@ -132,14 +132,14 @@ public class LevelTargetInfoLoader
         return null;
     }
     /// <summary>
-    /// Maps the tag to a goal key and then searches that level's goal list. An unknown level gives
-    /// a null list, which throws here.
+    /// Maps the tag to a goal key and then searches that level's goal list. An unknown level has
+    /// no goals.
     /// </summary>
     public bool isLevelTargetType(int nLevelID, string strTag)
     {
         string str = getTargetKeyByTag(strTag);
         List<string> list = getTargetKeysByLevelID(nLevelID);
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; list != null && i < list.Count; i++)
         {
             if (str == list[i])
             {
@@ -149,13 +149,13 @@ public class LevelTargetInfoLoader
         return false;
     }
     /// <summary>
-    /// Returns true when the level asks for any of the three elem goals. An unknown level throws,
-    /// as in the method above.
+    /// Returns true when the level asks for any of the three elem goals. An unknown level has
+    /// none, as in the method above.
     /// </summary>
     public bool hasElemLayerTarget(int nLevelID)
     {
         List<string> list = getTargetKeysByLevelID(nLevelID);
-        if (list.Contains("elem1") || list.Contains("elem2") || list.Contains("elem3"))
+        if (list != null && (list.Contains("elem1") || list.Contains("elem2") || list.Contains("elem3")))
         {
             return true;
         }

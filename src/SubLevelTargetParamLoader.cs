@@ -36,14 +36,14 @@ public class SubLevelTargetParamLoader
 	{	
         string strData = (Resources.Load("levels/subLevelTargetParam") as TextAsset).text;
         string[] values = strData.Split('\n');
-        // Falls back to splitting on carriage returns when newline splitting gives fewer than ten
-        // entries; this threshold differs from the other loaders.
-        if (values.Length < 10)
+        // Falls back to splitting on carriage returns when newline splitting gives fewer than three
+        // entries.
+        if (values.Length < 3)
             values = strData.Split('\r');
         int nTotalCount = values.Length;
         for (int i = 2; i < nTotalCount; i++)
         {
-           if(values[i] == string.Empty)
+           if(values[i].Trim() == string.Empty)
            {
                continue;
            }

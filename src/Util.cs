@@ -59,15 +59,15 @@ public class Util
 	{
 		List<string> strLevelNames = new List<string> ();
 
-		// The base name is always added; numbered variants _1 to _9 are only added if their file
-		// exists in the project folder.
+		// The base name is always added; numbered variants _1 to _9 are only added if they are
+		// among the resources.
 		string strLevelName = string.Format ("level_{0:000}", nLevelID);
 		strLevelNames.Add (strLevelName);
 
 		for (int n = 1; n < 10; n ++) {
 			strLevelName = string.Format ("level_{0:000}_{1}", nLevelID, n);
-			string strPngName = "Assets/Resources/levels/" + strLevelName + ".txt";
-			bool bFlag = File.Exists (strPngName);
+			string strPngName = "levels/" + strLevelName;
+			bool bFlag = Resources.Load (strPngName) != null;
 			if (bFlag) {
 				strLevelNames.Add (strLevelName);
 			}

@@ -93,7 +93,13 @@ public class LoaderTests
 			Assert.False(loader.isLevelTargetType(8, "elem2"));
 			Assert.Equal("coc", loader.getTargetKeyByTag("coc1"));
 			Assert.Null(loader.getTargetKeysByLevelID(9));
-			Assert.Throws<NullReferenceException>(() => loader.isLevelTargetType(9, "elem1"));
+			Assert.False(loader.isLevelTargetType(9, "elem1"));
+		});
+		// CR-LF lines, a blank one among them
+		WithTables("h\r\nh\r\n\r\n8,20,1,1,1,1,1,0,0,500,1000,1500,2000\r\n", "h\r\nh\r\n\r\n8,1,0,2,15,0,0\r\n", "h\r\nh\r\n\r\n9,1,2,0,0,0\r\n", () => {
+			Assert.Equal(20, LevelDropParamLoader.getInstance().getDropParamByLevelID(8).nMoves);
+			Assert.True(LevelTargetInfoLoader.getInstance().isLevelTargetType(8, "nut1"));
+			Assert.Equal(2, SubLevelTargetParamLoader.getInstance().getSubLevelTargetParam(9, 1).nNut1);
 		});
 	}
 

@@ -55,6 +55,12 @@ public class PanelTests
 		Host.Run(0.6f);
 		Assert.Equal(new[] { "ad interstitial", "scene SelectLevelScene" }, Host.Records.Skip(Host.Records.Count - 2));
 		Assert.Empty(PopPanel.mPopPanels);
+
+		// share plays the level again, with no panel left open
+		LevelCompleteScript.CreateAndShow(canvas, 2, 1234);
+		Press("OnShareClicked");
+		Assert.Equal("scene GameScene", Host.Records.Last());
+		Assert.Empty(PopPanel.mPopPanels);
 	}
 
 	[Fact]

@@ -8,13 +8,15 @@ using Xunit;
 public class UtilTests
 {
 	[Fact]
-	public void LevelNamesTakeTheVariantsFoundOnDisk()
+	public void LevelNamesTakeTheVariantsFoundInTheResources()
 	{
+		// as on a device: no project folder, only the resources
 		TestGame.Reset();
 		string dir = Path.Combine(Path.GetTempPath(), "levelnames-" + Guid.NewGuid().ToString("N"));
-		Directory.CreateDirectory(Path.Combine(dir, "Assets/Resources/levels"));
-		File.WriteAllText(Path.Combine(dir, "Assets/Resources/levels/level_007_2.txt"), "");
-		Directory.SetCurrentDirectory(dir);
+		Directory.CreateDirectory(Path.Combine(dir, "levels"));
+		File.WriteAllText(Path.Combine(dir, "levels/level_007_2.txt"), "");
+		Host.ResourcesRoot = dir;
+		Directory.SetCurrentDirectory(Path.GetTempPath());
 		try {
 			Assert.Equal(new List<string> { "level_007", "level_007_2" }, Util.getLevelNamesByLevelID(7));
 			Assert.Equal(new List<string> { "level_012" }, Util.getLevelNamesByLevelID(12));
