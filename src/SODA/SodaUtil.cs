@@ -51,8 +51,8 @@ namespace SODA
         {
             float left = 0;
             float top = 0;
-            float right = 0;
-            float bottom = 0;
+            float topEdge = 0;
+            float rightEdge = 0;
 
             float x = 0;
             float y = 0;
@@ -71,12 +71,11 @@ namespace SODA
                     y = 0;
 
                     x = x - left;
-                    // Despite the names, bottom is the right x edge and right is the top y edge.
-                    bottom = x + 9 * m_tileMapInstance.TileSize.x;
+                    rightEdge = x + 9 * m_tileMapInstance.TileSize.x;
                     y = y - top;
-                    right = y + 9 * m_tileMapInstance.TileSize.y;
+                    topEdge = y + 9 * m_tileMapInstance.TileSize.y;
 
-                    return (pos.x >= x) && (pos.x <= bottom) && (pos.y >= y) && (pos.y <= right);
+                    return (pos.x >= x) && (pos.x <= rightEdge) && (pos.y >= y) && (pos.y <= topEdge);
                 }
                 else
                 {
@@ -86,11 +85,11 @@ namespace SODA
             }
 
             x = m_tileMapInstance.transform.position.x - left;
-            bottom = x + m_tileMapInstance.MapSize.x * m_tileMapInstance.TileSize.x;
+            rightEdge = x + m_tileMapInstance.MapSize.x * m_tileMapInstance.TileSize.x;
             y = m_tileMapInstance.transform.position.y - top;
-            right = y + m_tileMapInstance.MapSize.y * m_tileMapInstance.TileSize.y;
+            topEdge = y + m_tileMapInstance.MapSize.y * m_tileMapInstance.TileSize.y;
 
-            return pos.x >= x && pos.x <= bottom && pos.y >= y && pos.y <= right;
+            return pos.x >= x && pos.x <= rightEdge && pos.y >= y && pos.y <= topEdge;
         }
 
         /// <summary>
@@ -212,8 +211,7 @@ namespace SODA
         {
             if ( ! Config.EDITOR_FLAG )
             {
-                bool flag = m_tileMapInstance.m_dictTileLayers.ContainsKey(strLayerName);
-                if (flag)
+                if (m_tileMapInstance.m_dictTileLayers.ContainsKey(strLayerName))
                 {
                     return m_tileMapInstance.m_dictTileLayers[strLayerName];
                 }else{
@@ -375,7 +373,7 @@ namespace SODA
         /// </summary>
         public static bool getRandomNutTile(out Tile randomTile, int nCol)
         {
-            bool nutExitFlag = false;
+            bool nutExistFlag = false;
 
             TileLayer layerElem = getLayerByName("elem");
             // 如果是最下一个 就不给 检验下这一列下面是否有坚果
@@ -389,19 +387,16 @@ namespace SODA
                 }
                 if (tile.m_strTag.Contains("nut"))
                 {
-                    nutExitFlag = true;
+                    nutExistFlag = true;
                     break;
                 }
             }
 
-            if (nutExitFlag)
+            if (nutExistFlag)
             {
                 randomTile = null;
                 return false;
             }
-
-            bool nut1Flag = false;
-            bool nut2Flag = false;
 
             // Values from 51 to 99 give nut1 (49%), and 0 to 50 give nut2 (51%).
             int maxComValue = Random.Range(0, 100);
@@ -472,8 +467,6 @@ namespace SODA
             strElemType = td.Tag;
 
             TileLayer layer = getLayerByName("elem");
-
-            int key = (int)(m_tileMapInstance.MapSize.x * nRow + nCol);
 
             Vector2 tilepos = GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow));
             GameObject go = getNewTile(new Vector3(tilepos.x, tilepos.y, 0f),
@@ -550,18 +543,18 @@ namespace SODA
             }
 
 
-            int curQueryX = -1;
+            int foundIndex = -1;
             for (int i = 0; i < len; i++)
             {
                 TileData td = tileSetBase.TileList[i];
                 if (td.Tag == strTag)
                 {
-                    curQueryX = i;
+                    foundIndex = i;
                     break;
                 }
             }
 
-            if (curQueryX < 0 || curQueryX > (len - 1))
+            if (foundIndex < 0 || foundIndex > (len - 1))
             {
                 CookieLog.Log("----error -- getTileByTag----");
                 return null;
@@ -569,7 +562,7 @@ namespace SODA
 
             int nRow = 100;
             int nCol = 100;
-            TileData tile = tileSetBase.TileList[curQueryX];
+            TileData tileData = tileSetBase.TileList[foundIndex];
             string strLayerTag = "elem";
 
             // The layer is picked by substring checks, and later matches win. "netTerrain"
@@ -607,10 +600,10 @@ namespace SODA
 
             Vector2 tilepos = GetGridIndexPosInWorldSpace(new Vector2(nCol, nRow));
             GameObject go = getNewTile(new Vector3(tilepos.x, tilepos.y, 0f),
-                tile, layer.Alpha / 255, layer.SortingLayer);
-            if (null != tile.Tag)
+                tileData, layer.Alpha / 255, layer.SortingLayer);
+            if (null != tileData.Tag)
             {
-                go.tag = tile.Tag;
+                go.tag = tileData.Tag;
             }
 
             go.layer = layer.PhysicsLayer;
@@ -618,31 +611,31 @@ namespace SODA
             go.name = "Tile_" + nCol + "_" + nRow;
             go.transform.parent = layer.transform;
 
-            go.transform.Rotate(0f, 0f, tile.Rotation);
-            Tile tile1 = go.GetComponent(typeof(Tile)) as Tile;
-            if (!tile1)
+            go.transform.Rotate(0f, 0f, tileData.Rotation);
+            Tile tile = go.GetComponent(typeof(Tile)) as Tile;
+            if (!tile)
             {
-                tile1 = go.AddComponent(typeof(Tile)) as Tile;
+                tile = go.AddComponent(typeof(Tile)) as Tile;
             }
 
-            tile1.m_nRow = nRow;
-            tile1.m_nCol = nCol;
-            tile1.m_strTag = tile.Tag;
-            tile1.initSameKindSubTag();
+            tile.m_nRow = nRow;
+            tile.m_nCol = nCol;
+            tile.m_strTag = tileData.Tag;
+            tile.initSameKindSubTag();
 
-            SpriteRenderer renderer = tile1.GetComponent<SpriteRenderer>();
+            SpriteRenderer renderer = tile.GetComponent<SpriteRenderer>();
             renderer.material = LevelDataMapUtil.instance.m_customSpriteMaterial;
             // nutOut tiles draw on the UI sorting layer, so they appear above the board.
-            if (tile1.m_strTag == "nutOut")
+            if (tile.m_strTag == "nutOut")
             {
                 renderer.material = LevelDataMapUtil.instance.m_customSpriteMaterial;
                 renderer.sortingLayerName = "UI";
             }
-            if (tile1.m_strTag == "meta2")
+            if (tile.m_strTag == "meta2")
             {
                 renderer.material = LevelDataMapUtil.instance.m_customSpriteMaskMaterial;
             }
-            return tile1;
+            return tile;
         }
 
         public static void randomElemFillGrid(int nRow, int nCol)
@@ -1048,8 +1041,6 @@ namespace SODA
             }
 
 
-            TileLayer layerElem = getLayerByName("elem");
-            string dirTag = getDirTagByGrid(nRow, nCol);
             int dirIndex = getDirIndex(nRow, nCol);
 
             if (dirIndex == 0 && isCanDropGrid(nRow, nCol))
@@ -1164,7 +1155,7 @@ namespace SODA
 
             // When the cell itself is under soda, the path is read in reverse: the feeder is the
             // next entry instead of the previous one.
-            bool nullAdd = false;
+            bool sodaFlag = false;
 
 
             TileLayer layerSoda = getLayerByName("soda");
@@ -1174,14 +1165,14 @@ namespace SODA
                 Tile tileQuery = layerSoda.Tiles[key];
                 if (null != tileQuery)
                 {
-                    nullAdd = true;
+                    sodaFlag = true;
                 }
             }
 
             List<Tile> dirTiles = m_tileMapInstance.m_dictTilesDir[dirTag];
             Tile otherTile;
 
-            if (!nullAdd)
+            if (!sodaFlag)
             {
                 if (dirIndex == 0)
                 {
@@ -1223,8 +1214,7 @@ namespace SODA
                 return getPreDirKey(otherTile.m_nRow, otherTile.m_nCol);
             }
 
-            int temp = (int)(otherTile.m_nRow * m_tileMapInstance.MapSize.x + otherTile.m_nCol);
-            return temp;
+            return (int)(otherTile.m_nRow * m_tileMapInstance.MapSize.x + otherTile.m_nCol);
         }
 
         /// <summary>
@@ -1242,7 +1232,7 @@ namespace SODA
                 return -1;
             }
 
-            bool nullAdd = false;
+            bool sodaFlag = false;
 
 
             TileLayer layerSoda = getLayerByName("soda");
@@ -1252,14 +1242,14 @@ namespace SODA
                 Tile tileQuery = layerSoda.Tiles[key];
                 if (null != tileQuery)
                 {
-                    nullAdd = true;
+                    sodaFlag = true;
                 }
             }
 
             List<Tile> dirTiles = m_tileMapInstance.m_dictTilesDir[dirTag];
             Tile otherTile;
 
-            if (!nullAdd)
+            if (!sodaFlag)
             {
                 if (dirIndex == dirTiles.Count - 1)
                 {
@@ -1299,8 +1289,7 @@ namespace SODA
                 return getNextDirKey(otherTile.m_nRow, otherTile.m_nCol);
             }
 
-            int temp = (int)(otherTile.m_nRow * m_tileMapInstance.MapSize.x + otherTile.m_nCol);
-            return temp;
+            return (int)(otherTile.m_nRow * m_tileMapInstance.MapSize.x + otherTile.m_nCol);
         }
         /// <summary>
         /// 获取格子下落路线
@@ -1379,8 +1368,7 @@ namespace SODA
                 return string.Empty;
             }
 
-            string dirTag = tileDir.m_dirTag;
-            return dirTag;
+            return tileDir.m_dirTag;
         }
 
         /// <summary>
@@ -1616,24 +1604,24 @@ namespace SODA
 
             Tile item = array[0] as Tile;
 
-            TILEPOINT opoint = array[1] as TILEPOINT;
-            TILEPOINT autoPoint = array[2] as TILEPOINT;
-            TILEPOINT pPoint = array[3] as TILEPOINT;
+            TILEPOINT targetPoint = array[1] as TILEPOINT;
+            TILEPOINT endPoint = array[2] as TILEPOINT;
+            TILEPOINT startPoint = array[3] as TILEPOINT;
 
             object[] param = new object[]
             {
                 item,
-                opoint,
+                targetPoint,
             };
 
             if (item != null)
             {
-                Vector3 pos = (pPoint.pos + autoPoint.pos) / 2;
+                Vector3 pos = (startPoint.pos + endPoint.pos) / 2;
                 float changeValue = 0.25f;
 
-                if (System.Math.Abs(pPoint.pos.x - autoPoint.pos.x) < 0.5f)
+                if (System.Math.Abs(startPoint.pos.x - endPoint.pos.x) < 0.5f)
                 {
-                    if (pPoint.pos.x < opoint.pos.x)
+                    if (startPoint.pos.x < targetPoint.pos.x)
                     {
                         pos += new Vector3(-changeValue, 0);
                     }
@@ -1644,7 +1632,7 @@ namespace SODA
                 }
                 else
                 {
-                    if (pPoint.pos.y < opoint.pos.y)
+                    if (startPoint.pos.y < targetPoint.pos.y)
                     {
                         pos += new Vector3(0, -changeValue);
                     }
@@ -1654,8 +1642,8 @@ namespace SODA
                     }
                 }
 
-                LTBezierPath myPath1 = new LTBezierPath(new Vector3[] { pPoint.pos, pos, pos, autoPoint.pos });
-                LTDescr ltd = LeanTween.move(item.gameObject, myPath1.pts, 0.45f).setOrientToPath2d(false);
+                LTBezierPath path = new LTBezierPath(new Vector3[] { startPoint.pos, pos, pos, endPoint.pos });
+                LTDescr ltd = LeanTween.move(item.gameObject, path.pts, 0.45f).setOrientToPath2d(false);
                 ltd.setOnComplete(m_tileMapInstance.delayResetScale).setOnCompleteParam(param);
             }
         }
@@ -1680,8 +1668,7 @@ namespace SODA
             for (int i = 0; i < len; ++i )
             {
                 BEAR bear = m_tileMapInstance.m_bears[i];
-                bool bearLock = bear.bFindFlag;
-                if (bearLock)
+                if (bear.bFindFlag)
                 {
                     continue;
                 }
@@ -1714,7 +1701,7 @@ namespace SODA
                 {
                     m_tileMapInstance.m_fStableTime = 0f;
                     bear.bFindFlag = true;
-                    // BEAR is written back into the list, which is needed when it is a struct.
+                    // BEAR is a struct, so the changed copy is written back into the list.
                     m_tileMapInstance.m_bears[i] = bear;
                     if (!isPlaySoundFlag)
                     {
@@ -1777,7 +1764,7 @@ namespace SODA
             bool handleNetTileFlag = handleNetTile(key);
             if (handleNetTileFlag)
             {
-                if ((int)tile.m_enumRewardPropType == 0)
+                if (tile.m_enumRewardPropType == enumPROPTYPE.PropType_NULL)
                 {
                     tile.m_nRemoveType = 0;
                     return;
@@ -1812,11 +1799,11 @@ namespace SODA
 				}
 				m_tileMapInstance.m_bGridStableFlag = false;
 
-				bool left = (tile.m_nRemoveType&(1<<0))==0?false:true;
-				bool right = (tile.m_nRemoveType&(1<<1))==0?false:true;
-				bool down = (tile.m_nRemoveType&(1<<2))==0?false:true;
-				bool colorball = (tile.m_nRemoveType&(1<<3))==0?false:true;
-				bool gelatinDessert = (tile.m_nRemoveType&(1<<4))==0?false:true;
+				bool hitCoc = (tile.m_nRemoveType & (1<<0)) != 0;
+				bool hitTrans = (tile.m_nRemoveType & (1<<1)) != 0;
+				bool hitCookie = (tile.m_nRemoveType & (1<<2)) != 0;
+				bool hitBalloon = (tile.m_nRemoveType & (1<<3)) != 0;
+				bool hitPretzel = (tile.m_nRemoveType & (1<<4)) != 0;
 
                 int subBoardStartX = TileMap.GetInstance().getSubBoardStartX();
                 int subBoardStartY = TileMap.GetInstance().getSubBoardStartY();
@@ -1845,7 +1832,7 @@ namespace SODA
                 }
 
                 TileLayer layerCoc = getLayerByName("coc");
-                if (null != layerCoc && left)
+                if (null != layerCoc && hitCoc)
                 {
                     for (int i = 0; i < 4; ++i)
                     {
@@ -1867,7 +1854,7 @@ namespace SODA
                 }
 
                 TileLayer layerTrans = getLayerByName("trans");
-                if( null != layerTrans && right )
+                if( null != layerTrans && hitTrans )
                 {
                     for (int i = 0; i < 4; ++i)
                     {
@@ -1888,7 +1875,7 @@ namespace SODA
                 }
 
                 TileLayer layerCookie = getLayerByName("cookie");
-                if (null != layerCookie && down)
+                if (null != layerCookie && hitCookie)
                 {
                     for (int i = 0; i < 4; ++i)
                     {
@@ -1912,12 +1899,12 @@ namespace SODA
                 bool isCanMove = tile.isCanMove();
                 if (isCanMove)
                 {
-                    if (colorball)
+                    if (hitBalloon)
                     {
                         SodaBalloonUtil.checkRemoveBalloon(key);
                     }
 
-                    if (gelatinDessert)
+                    if (hitPretzel)
                     {
                         SodaPretzelUtil.checkRemovePretzel(key);
                     }
@@ -1987,7 +1974,7 @@ namespace SODA
                 int key = (int)(m_tileMapInstance.MapSize.x * y + x);
                 Tile tileNet = layerNet.Tiles[key];
                 Tile tileNetTerrain = layerNetTerrain.Tiles[key];
-                if (null == tileNet || null == tileNetTerrain || (int)tile.m_enumPropType == 0)
+                if (null == tileNet || null == tileNetTerrain || tile.m_enumPropType == enumPROPTYPE.PropType_NULL)
                 {
                     break;
                 }
@@ -2205,8 +2192,6 @@ namespace SODA
         {
             m_tileMapInstance.m_acrossVector.Clear();
 
-            int startRow = 0;
-
             TileLayer layerElem = getLayerByName("elem");
 
             foreach (string strDirTag in m_tileMapInstance.m_dictTilesDir.Keys)
@@ -2326,10 +2311,8 @@ namespace SODA
                                 }
                                 break;
                         }
-                        // offRow holds the x offset and offCol the y offset, despite the names.
-                        // They are applied as col+offRow and row+offCol below.
-                        int offRow = dirTiles[0].m_nRoundx;
-                        int offCol = dirTiles[0].m_nRoundy;
+                        int offX = dirTiles[0].m_nRoundx;
+                        int offY = dirTiles[0].m_nRoundy;
 
                         string strElemType;
                         Tile elem = null;
@@ -2373,18 +2356,17 @@ namespace SODA
                             if (null != tileProb)
                             {
                                 string probTag = tileProb.m_strTag;
-                                int chagnceValue = LevelDataMapUtil.instance.m_mapCustomProb[probTag];
-                                int chagnce = Random.Range(0, 100);
+                                int chanceValue = LevelDataMapUtil.instance.m_mapCustomProb[probTag];
+                                int chance = Random.Range(0, 100);
                                 // Per-cell custom chances come from the probability layer.
                                 // Example: m_mapCustomProb["fishProb"] = 30 gives a fish piece on
                                 // about 30% of spawns there, unless a nut or bonus piece was
                                 // picked just above.
-                                if (chagnce < chagnceValue)
+                                if (chance < chanceValue)
                                 {
                                     isCustomProb = true;
                                     enumPROPTYPE enumPropType;
-                                    string tagNormal = getDropTileTagByCustomProbTag(probTag, out enumPropType);
-                                    strElemType = tagNormal;
+                                    strElemType = getDropTileTagByCustomProbTag(probTag, out enumPropType);
                                     elem = getTileByTag(strElemType);
                                     elem.m_enumPropType = enumPropType;
                                 }
@@ -2403,7 +2385,7 @@ namespace SODA
                         elem.m_nRow = row;
                         elem.m_nCol = col;
                         elem.m_dirTag = strDirTag;
-                        Vector2 posOffset = GetGridIndexPosInWorldSpace(new Vector2(col + offRow, row + offCol));
+                        Vector2 posOffset = GetGridIndexPosInWorldSpace(new Vector2(col + offX, row + offY));
                         elem.gameObject.transform.position = new Vector3(posOffset.x, posOffset.y, 0f);
                         layerElem.Tiles[elemKey] = elem;
 
@@ -2617,7 +2599,6 @@ namespace SODA
             if (null != elemTile )
             {
 				// A piece already marked is skipped so a cell never takes two hits in one pass.
-				// The m_bHasRemoved reset and log only touch that flag.
 				if(elemTile.m_bIsNeedRemove)
 				{
 					if(elemTile.m_bHasRemoved)
@@ -2834,12 +2815,12 @@ namespace SODA
 				
 				if ( ! elemTile.m_bIsNeedRemove)
 				{
-					bool tmpFlag = (elemTile.m_nRemoveType == 0)?false:true;
+					bool hasRemoveType = elemTile.m_nRemoveType != 0;
 	                // A booster removes a plain, non-special piece at once. Special pieces and
 	                // pieces with a remove-type mask go through markTileNeedRemove, so their
 	                // effects still run.
-	                if( bBoosterFlag && (!tmpFlag)
-							 && (int)elemTile.m_enumPropType==0
+	                if( bBoosterFlag && (!hasRemoveType)
+							 && elemTile.m_enumPropType==enumPROPTYPE.PropType_NULL
 	                            )
 					{
 						elemTile.m_bIsNeedRemove = true;
@@ -2885,8 +2866,6 @@ namespace SODA
         /// </summary>
         public static void useSodaBottle(Tile bottletile)
         {
-            int row = bottletile.m_nRow;
-            int col = bottletile.m_nRow;
             int sodaLine = getSodaLine();
 			if (sodaLine >= m_tileMapInstance.MapSize.y - 1)
 			{
@@ -2963,7 +2942,6 @@ namespace SODA
         public static LTBezierPath getFishFlyPath(Vector3 strtPos, Vector3 endPos)
         {
             Vector3 centerPos = (strtPos + endPos) / 2f;
-            Vector3 node1Pos = strtPos;
             Vector3 node4Pos = endPos;
 
             Vector3 subPos = node4Pos - centerPos;
@@ -2983,8 +2961,7 @@ namespace SODA
                 useNode = node3Pos;
             }
 
-            LTBezierPath myPath1 = new LTBezierPath(new Vector3[] { strtPos, useNode, useNode, endPos });
-            return myPath1;
+            return new LTBezierPath(new Vector3[] { strtPos, useNode, useNode, endPos });
         }
 
         /// <summary>
@@ -2999,7 +2976,7 @@ namespace SODA
 
             // The target is reserved before the flight, so fish launched in the same frame pick
             // different cells.
-            enumTILETYPE fFishSelRet = fishSelectRandomTile(ref proptile, ref posTarget, false);
+            fishSelectRandomTile(ref proptile, ref posTarget, false);
 
             Vector3 posDes = proptile.transform.position;
             float fDis = Vector3.Distance(posDes, posTarget);
@@ -3043,8 +3020,8 @@ namespace SODA
                 Object.DestroyObject(proptile.gameObject);
             }
 
-            LTBezierPath myPath1 = getFishFlyPath(posDes, posTarget);
-            LTDescr ltd = LeanTween.move(go, myPath1.pts, fTime).setOrientToPath2d(true);
+            LTBezierPath path = getFishFlyPath(posDes, posTarget);
+            LTDescr ltd = LeanTween.move(go, path.pts, fTime).setOrientToPath2d(true);
 
             TILEPOINT targetPoint = new TILEPOINT();
             targetPoint.pos = posTarget;
@@ -3080,9 +3057,7 @@ namespace SODA
         /// <returns></returns>
         public static BoosterEffectObj useGameItemSelEffect(Vector3 posEffect, string strGameItemKey)
         {
-            BoosterEffectObj psEffectObj = BoosterEffectObj.CreateAndShow(posEffect, strGameItemKey);
-
-            return psEffectObj;
+            return BoosterEffectObj.CreateAndShow(posEffect, strGameItemKey);
         }
 
         /// <summary>
@@ -3132,7 +3107,7 @@ namespace SODA
                 psTile = tileNetTerrain;
             }
 
-            ParticleEffectObj psEffectObj = ParticleEffectObj.CreateAndShow(psTile, enumParticleEffectType.EnumPSEffectType_BOMBT2);
+            ParticleEffectObj.CreateAndShow(psTile, enumParticleEffectType.EnumPSEffectType_BOMBT2);
         }
 
 
@@ -3169,8 +3144,7 @@ namespace SODA
         {
             TileLayer layerElem = getLayerByName("elem");
 
-            // maxLen is the last valid key, hence the <= in the loop below.
-            int maxLen = (int)(m_tileMapInstance.MapSize.x * m_tileMapInstance.MapSize.y - 1);
+            int lastKey = (int)(m_tileMapInstance.MapSize.x * m_tileMapInstance.MapSize.y - 1);
             string result = string.Empty;
             int maxTryNum = 0;
             do
@@ -3179,7 +3153,7 @@ namespace SODA
                 int elemTempType = Random.Range(0, 6);
                 string tagTmp = string.Format("elem{0}", elemTempType + 1);
                 int count = 0;
-                for (int i = 0; i <= maxLen; ++i)
+                for (int i = 0; i <= lastKey; ++i)
                 {
                     Tile elem = layerElem.Tiles[i];
                     if (null == elem)
@@ -3240,7 +3214,6 @@ namespace SODA
 
             TileLayer layerElem = getLayerByName("elem");
             TileLayer layerCoc = getLayerByName("coc");
-            TileLayer layerIce = getLayerByName("ice");
             TileLayer layerNet = getLayerByName("net");
             TileLayer layerNetTerrain = getLayerByName("netTerrain");
             TileLayer layerTrans = getLayerByName("trans");
@@ -3324,8 +3297,7 @@ namespace SODA
                             }
                         }
 
-                        enumParticleEffectType enumType = enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY;
-                        ParticleEffectObj pSObj = ParticleEffectObj.CreateAndShow(proptile, enumType);
+                        ParticleEffectObj.CreateAndShow(proptile, enumParticleEffectType.EnumPSEffectType_PROP5_ENERGY);
 
                         proptile.m_bStableFlag = false;
                         m_tileMapInstance.delaySetElemStableFlag(m_fProp5Time, proptile);
@@ -3377,7 +3349,7 @@ namespace SODA
                                 Tile tile = layerElem.Tiles[key1];
                                 if (null != tile)
                                 {
-                                    if ((int)tile.m_enumPropType != 0
+                                    if (tile.m_enumPropType != enumPROPTYPE.PropType_NULL
                                         && tile.m_enumPropType != enumPROPTYPE.PropType_T
                                         )
                                     {
@@ -3416,7 +3388,7 @@ namespace SODA
                             {
                                 // Line pieces of the same direction are hit normally, so two V
                                 // pieces in one column do not fire each other.
-                                if ((int)delTile.m_enumPropType != 0
+                                if (delTile.m_enumPropType != enumPROPTYPE.PropType_NULL
                                     && delTile.m_enumPropType != enumPROPTYPE.PropType_V
                                     )
                                 {
@@ -3443,7 +3415,7 @@ namespace SODA
                             Tile delTile = layerElem.Tiles[key1];
                             if (null != delTile)
                             {
-                                if ((int)delTile.m_enumPropType != 0
+                                if (delTile.m_enumPropType != enumPROPTYPE.PropType_NULL
                                     && delTile.m_enumPropType != enumPROPTYPE.PropType_V
                                     )
                                 {
@@ -3481,7 +3453,7 @@ namespace SODA
                             Tile delTile = layerElem.Tiles[key1];
                             if (null != delTile)
                             {
-                                if ((int)delTile.m_enumPropType != 0
+                                if (delTile.m_enumPropType != enumPROPTYPE.PropType_NULL
                                     && delTile.m_enumPropType != enumPROPTYPE.PropType_H
                                     )
                                 {
@@ -3508,7 +3480,7 @@ namespace SODA
                             Tile delTile = layerElem.Tiles[key1];
                             if (null != delTile)
                             {
-                                if ((int)delTile.m_enumPropType != 0
+                                if (delTile.m_enumPropType != enumPROPTYPE.PropType_NULL
                                     && delTile.m_enumPropType != enumPROPTYPE.PropType_H
                                     )
                                 {
@@ -3623,9 +3595,7 @@ namespace SODA
         /// <returns></returns>
         public static void getAllTilesByLayerName(string strLayerName, out List<Tile> tiles)
         {
-            // Clear on a fresh list does nothing.
             tiles = new List<Tile>();
-            tiles.Clear();
             TileLayer layer = getLayerByName(strLayerName);
 
             if (null == layer)
@@ -3708,11 +3678,8 @@ namespace SODA
             TileLayer layerTrans = getLayerByName("trans");
             TileLayer layerNet = getLayerByName("net");
 
-            bool flag = false;
-            int curLevel = LevelDataMapUtil.instance.m_nLevelID;
-
-            flag = LevelDataMapUtil.instance.isTargetType("nut1");
-            if (flag)
+            bool isNutLevel = LevelDataMapUtil.instance.isTargetType("nut1");
+            if (isNutLevel)
             {
                 int subBoardStartX = TileMap.GetInstance().getSubBoardStartX();
                 int subBoardStartY = TileMap.GetInstance().getSubBoardStartY();
@@ -3821,7 +3788,7 @@ namespace SODA
                 }
             }
 
-            if ((int)enumTileType == 0)
+            if (enumTileType == enumTILETYPE.TileType_NULL)
             {
                 enumTileType = selectRandomTile(ref tile, ref posTarget);
                 if (null != tile)
@@ -3837,7 +3804,7 @@ namespace SODA
 				tile.m_nRemoveType = (1<<0)|(1<<1);
 			}
 
-            if ((int)enumTileType != 0)
+            if (enumTileType != enumTILETYPE.TileType_NULL)
             {
                 Vector2 newIndex = TransformPositionToGridIndex(posTarget);
                 int y = (int)newIndex.y;
@@ -3937,9 +3904,7 @@ namespace SODA
         {
             TileLayer layerDir = getLayerByName("dir");
             Tile dirTile = layerDir.Tiles[nkey];
-            bool ret = dirTile.m_bFishTarget;
-            
-            return !ret;
+            return !dirTile.m_bFishTarget;
         }
 
         /// <summary>
@@ -4005,7 +3970,7 @@ namespace SODA
                 return false;
             }
 
-            if ( (int)tile.m_enumPropType != 0 )
+            if ( tile.m_enumPropType != enumPROPTYPE.PropType_NULL )
             {
                 return false;
             }
@@ -4032,11 +3997,11 @@ namespace SODA
             int curLevel = LevelDataMapUtil.instance.m_nLevelID;          
 
             List<Tile> tiles;
-            bool flag = false;
+            bool hasTarget;
 
             // nut row
-            flag = LevelDataMapUtil.instance.isTargetType("nut1");
-            if (flag)
+            hasTarget = LevelDataMapUtil.instance.isTargetType("nut1");
+            if (hasTarget)
             {
                 bool ret = selectRandomTile_nutRow(out tile);
                 if (ret)
@@ -4046,11 +4011,10 @@ namespace SODA
             }
 
             // net
-            flag = LevelDataMapUtil.instance.isTargetType("net");
+            hasTarget = LevelDataMapUtil.instance.isTargetType("net");
 
             int lenTile = 0;
-            bool selTarget = false;
-            if (flag)
+            if (hasTarget)
             {
                 getAllTilesByLayerName("net", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4060,15 +4024,14 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_NET;
                     }
                 }
             }
 
             // netTerrain
-            flag = LevelDataMapUtil.instance.isTargetType("netTerrain");
-            if (flag)
+            hasTarget = LevelDataMapUtil.instance.isTargetType("netTerrain");
+            if (hasTarget)
             {
                 getAllTilesByLayerName("netTerrain", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4078,16 +4041,15 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_NETTERRAIN;
                     }
                 }
             }
 
             // coc
-            flag = LevelDataMapUtil.instance.isTargetType("coc1");
-            bool flag1 = LevelDataMapUtil.instance.isTargetType("blackcoc");
-            if (flag || flag1)
+            hasTarget = LevelDataMapUtil.instance.isTargetType("coc1");
+            bool hasBlackCocTarget = LevelDataMapUtil.instance.isTargetType("blackcoc");
+            if (hasTarget || hasBlackCocTarget)
             {
                 getAllTilesByLayerName("coc", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4097,15 +4059,14 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_COC;
                     }
                 }
             }
 
             // cookie
-            flag = LevelDataMapUtil.instance.isTargetType("cookie1");
-            if (flag)
+            hasTarget = LevelDataMapUtil.instance.isTargetType("cookie1");
+            if (hasTarget)
             {
                 getAllTilesByLayerName("cookie", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4115,15 +4076,14 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_COOKIE;
                     }
                 }
             }
 
             // ice
-            flag = LevelDataMapUtil.instance.isTargetType("ice1");
-            if (flag)
+            hasTarget = LevelDataMapUtil.instance.isTargetType("ice1");
+            if (hasTarget)
             {
                 getAllTilesByLayerName("ice", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4133,16 +4093,15 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_ICE;
                     }
                 }
             }
 
             // elem
-            flag = LevelTargetInfoLoader.getInstance().hasElemLayerTarget(curLevel);
-            bool flag2 = LevelDataMapUtil.instance.isTargetType("balloon");
-            if (flag || flag2)
+            hasTarget = LevelTargetInfoLoader.getInstance().hasElemLayerTarget(curLevel);
+            bool hasBalloonTarget = LevelDataMapUtil.instance.isTargetType("balloon");
+            if (hasTarget || hasBalloonTarget)
             {
                 getAllTilesByLayerName("elem", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4155,7 +4114,6 @@ namespace SODA
                         bool isElem = LevelDataMapUtil.instance.isTargetType(tile.m_strTag);
                         if (isElem)
                         {
-                            selTarget = true;
                             return enumTILETYPE.TileType_ELEM;
                         }
                     }
@@ -4163,8 +4121,8 @@ namespace SODA
             }
 
             // trance
-            flag = LevelDataMapUtil.instance.isTargetType("trans1");
-            if (flag)
+            hasTarget = LevelDataMapUtil.instance.isTargetType("trans1");
+            if (hasTarget)
             {
                 getAllTilesByLayerName("trans", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4174,15 +4132,14 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_TRANCE;
                     }
                 }
             }
 
             // bubble
-            flag = LevelDataMapUtil.instance.isTargetType("bubble");
-            if ( flag )
+            hasTarget = LevelDataMapUtil.instance.isTargetType("bubble");
+            if ( hasTarget )
             {
                 getAllTilesByLayerName("bubble", out tiles);
                 sortFishTargetList(ref fishProp, ref tiles);
@@ -4192,7 +4149,6 @@ namespace SODA
                     tile = tiles[i];
                     if (isTileFishTargetEnable(tile))
                     {
-                        selTarget = true;
                         return enumTILETYPE.TileType_BUBBLE;
                     }
                 }
@@ -4216,7 +4172,6 @@ namespace SODA
                             rs = SodaJamUtil.isJamGrid(key);
                             if( rs )
                             {
-                                selTarget = true;
                                 return enumTILETYPE.TileType_ELEM;
                             }
                         }
@@ -4225,7 +4180,6 @@ namespace SODA
                             rs = SodaJamUtil.isCanGrowJam(key);
                             if (rs)
                             {
-                                selTarget = true;
                                 return enumTILETYPE.TileType_ELEM;
                             }
                         }
@@ -4248,14 +4202,13 @@ namespace SODA
                     {
                         int key = (int)(m_tileMapInstance.MapSize.x * i + j);
                         bool rs = false;
-                        bool tt = isFishTargetEnableKey(key);
-                        if (bSelJamGrid && tt)
+                        bool keyFree = isFishTargetEnableKey(key);
+                        if (bSelJamGrid && keyFree)
                         {
                             rs = SodaJamUtil.isJamGrid(key);
                             if (rs)
                             {
                                 tile = null;
-                                selTarget = true;
                                 posTarget = GetGridIndexPosInWorldSpace(new Vector2(j, i));
                                 Tile tileTmp = layerDir.Tiles[key];
                                 tileTmp.m_bFishTarget = true;
@@ -4265,10 +4218,9 @@ namespace SODA
                         else if (fishProp.m_bJamBeeFlag)
                         {
                             rs = SodaJamUtil.isCanGrowJam(key);
-                            if (rs && tt)
+                            if (rs && keyFree)
                             {
                                 tile = null;
-                                selTarget = true;
                                 posTarget = GetGridIndexPosInWorldSpace(new Vector2(j, i));
                                 Tile tileTmp = layerDir.Tiles[key];
                                 tileTmp.m_bFishTarget = true;
@@ -4517,7 +4469,6 @@ namespace SODA
 
             Vector2 posEffect = new Vector2(posCreate.x, posCreate.y);
 
-            // EFFECTTYPE
             useEffect(posEffect, enumParticleEffectType.EnumPSEffectType_CreateProp);
 
             bool jamSrcFlag = SodaJamUtil.isJamGridByTile(srcTile);
@@ -4953,9 +4904,7 @@ namespace SODA
 
                     int key = (int)(m_tileMapInstance.MapSize.x * i + j);
 
-                    bool flag1 = m_tileMapInstance.m_bSwapJamProp5;
-                    bool rs1 = SodaJamUtil.isCanGrowJam(key);
-                    if (flag1 && rs1)
+                    if (m_tileMapInstance.m_bSwapJamProp5 && SodaJamUtil.isCanGrowJam(key))
                     {
                         SodaJamUtil.delayGrowJam(key, 0.1f);
                     }
@@ -5087,7 +5036,7 @@ namespace SODA
 
             m_tileMapInstance.m_bCheckUseProp5 = true;
 
-            string strProp6Tag = propT.m_strTag;
+            string strPropTTag = propT.m_strTag;
 
             int index = prop5.m_strTag.IndexOf('_');
             string strProp5Tag = prop5.m_strTag.Substring(0, index);
@@ -5143,7 +5092,7 @@ namespace SODA
                     Tile tileDes = null;
                     if (tileOri.m_strTag == strProp5Tag)
                     {
-                        tileDes = getTileByTag(strProp6Tag);
+                        tileDes = getTileByTag(strPropTTag);
 
                         tileDes.m_enumPropType = enumPROPTYPE.PropType_T;
 
@@ -5152,9 +5101,7 @@ namespace SODA
                     }
                     else if (tileOri.m_strTag.Contains(strProp5Tag) && !tileOri.m_strTag.Contains("_5"))
                     {
-                        string strPropTag = propT.m_strTag;
-
-                        tileDes = getTileByTag(strPropTag);
+                        tileDes = getTileByTag(strPropTTag);
                         tileDes.m_enumPropType = propT.m_enumPropType;
                         tileDes.m_bStableFlag = false;
                         tileOri.m_useProp5ReplaceProp = tileDes;
@@ -5231,19 +5178,16 @@ namespace SODA
                     if (tileOri.m_strTag == strProp5Tag)
                     {
 
-                        tileDes = null;
                         // Each struck piece becomes H or V with even odds.
                         int chanceValue = Random.Range(0, 100);
                         if (chanceValue < 50)
                         {
-                            string strCreate = "prop_H";
-                            tileDes = getTileByTag(strCreate);
+                            tileDes = getTileByTag("prop_H");
                             tileDes.m_enumPropType = enumPROPTYPE.PropType_H;
                         }
                         else
                         {
-                            string strCreate = "prop_V";
-                            tileDes = getTileByTag(strCreate);
+                            tileDes = getTileByTag("prop_V");
                             tileDes.m_enumPropType = enumPROPTYPE.PropType_V;
                         }
 
@@ -5260,7 +5204,7 @@ namespace SODA
 
             m_tileMapInstance.m_bCheckUseProp5 = true;
 
-            string strProp6Tag = propFISH.m_strTag;
+            string strPropFishTag = propFISH.m_strTag;
 
             int index = prop5.m_strTag.IndexOf('_');
             string strProp5Tag = prop5.m_strTag.Substring(0, index);
@@ -5316,7 +5260,7 @@ namespace SODA
                     Tile tileDes = null;
                     if (tileOri.m_strTag == strProp5Tag)
                     {
-                        tileDes = getTileByTag(strProp6Tag);
+                        tileDes = getTileByTag(strPropFishTag);
                         tileDes.m_enumPropType = enumPROPTYPE.PropType_FISH;
 
                         useProp5ReplaceProp(prop5, tileOri, tileDes);
@@ -5324,9 +5268,7 @@ namespace SODA
                     }
                     else if (tileOri.m_strTag.Contains(strProp5Tag) && !tileOri.m_strTag.Contains("_5"))
                     {
-                        string strPropTag = propFISH.m_strTag;
-
-                        tileDes = getTileByTag(strPropTag);
+                        tileDes = getTileByTag(strPropFishTag);
                         tileDes.m_enumPropType = propFISH.m_enumPropType;
                         tileDes.m_bStableFlag = false;
                         tileOri.m_useProp5ReplaceProp = tileDes;
@@ -5349,7 +5291,6 @@ namespace SODA
             TileLayer layerElem = getLayerByName("elem");
 
             string strDir = srcTile.m_dirTag;
-            string strTag = srcTile.gameObject.tag;
             int row = srcTile.m_nRow;
             int col = srcTile.m_nCol;
 
@@ -5499,7 +5440,7 @@ namespace SODA
 
                         // The entries were added row by row over the sub-board above.
                         int nIndex = (listKey[k] / (int)m_tileMapInstance.MapSize.x - subBoardStartY) * (subBoardEndX - subBoardStartX) + listKey[k] % (int)m_tileMapInstance.MapSize.x - subBoardStartX;
-                        if ((int)elemTmp.m_enumPropType != 0)
+                        if (elemTmp.m_enumPropType != enumPROPTYPE.PropType_NULL)
                         {
                             listJointInfos[nIndex].nJointValue += 1;
                         }
@@ -5514,8 +5455,7 @@ namespace SODA
             }
 
             listJointInfos.Sort(delegate(JOINTINFO p1, JOINTINFO p2) {
-                int value = p2.nJointValue.CompareTo(p1.nJointValue);
-                return value;
+                return p2.nJointValue.CompareTo(p1.nJointValue);
             });
         }
 
@@ -5609,7 +5549,7 @@ namespace SODA
         {
             TileLayer layerCoc = getLayerByName("coc");
 
-            int blackCocCnt = 0;
+            int coc2GrowCnt = 0;
 
             int subBoardStartX = TileMap.GetInstance().getSubBoardStartX();
             int subBoardStartY = TileMap.GetInstance().getSubBoardStartY();
@@ -5634,9 +5574,9 @@ namespace SODA
 
                         m_tileMapInstance.handleGrowCOC(key, "coc2");
 
-                        blackCocCnt++;
+                        coc2GrowCnt++;
 
-                        if (blackCocCnt == 2)
+                        if (coc2GrowCnt == 2)
                         {
                             return;
                         }
@@ -5656,7 +5596,7 @@ namespace SODA
 
             growCoc1(nMaxJointKey);
 
-            if (blackCocCnt == 0)
+            if (coc2GrowCnt == 0)
             {
                 // Entry 1 is the second-best cell. It may be a neighbour of the same coc tile.
                 nMaxJointKey = listJointInfos[1].nKey;
@@ -5743,8 +5683,7 @@ namespace SODA
         public static string getRandomGingermanTag()
         {
             string baseTag = getRandomBaseElemTag();
-            string gingermanTag = baseTag + "man";
-            return gingermanTag;
+            return baseTag + "man";
         }
 
         public static void resetGingermanFlag()
@@ -5883,8 +5822,6 @@ namespace SODA
             int subBoardEndX = TileMap.GetInstance().getSubBoardEndX();
             int subBoardEndY = TileMap.GetInstance().getSubBoardEndY();
 
-            bool gingerNumChange = false;
-
 
             for (int j = subBoardStartX; j < subBoardEndX; ++j)
             {
@@ -5906,10 +5843,6 @@ namespace SODA
                     continue;
                 }
 
-                if (!gingerNumChange)
-                {
-                    gingerNumChange = true;
-                }
                 GameObject goTmp = tile.gameObject;
                 Object.DestroyObject(goTmp);
                 layerElem.Tiles[key] = null;
@@ -5947,8 +5880,8 @@ namespace SODA
                         continue;
                     }
 
-                    bool flag1 = false;
-                    bool flag2 = false;
+                    bool isLeftGinger = false;
+                    bool isRightGinger = false;
 
                     Tile tileLeft = null;
                     Tile tileRight = null;
@@ -5965,11 +5898,11 @@ namespace SODA
 
                     if (null != tileLeft && tileLeft.isGingerman())
                     {
-                        flag1 = true;
+                        isLeftGinger = true;
                     }
                     if (null != tileRight && tileRight.isGingerman())
                     {
-                        flag2 = true;
+                        isRightGinger = true;
                     }
 
                     int keyD = (int)(m_tileMapInstance.MapSize.x * (i+1) + j);
@@ -5995,14 +5928,14 @@ namespace SODA
                         isGingerMove = true;
                         break;
                     }
-                    else if (null != tileLeftD && tileLeftD.canDrop() && !tileLeftD.isGingerman() && !flag1 && tileLeftD.m_bStableFlag)
+                    else if (null != tileLeftD && tileLeftD.canDrop() && !tileLeftD.isGingerman() && !isLeftGinger && tileLeftD.m_bStableFlag)
                     {
                         tile.m_bUpdateGingermanFlag = true;
                         gingerManJump(ref tile, ref tileLeftD);
                         isGingerMove = true;
                         break;
                     }
-                    else if (null != tileRightD && tileRightD.canDrop() && !tileRightD.isGingerman() && !flag2 && tileRightD.m_bStableFlag)
+                    else if (null != tileRightD && tileRightD.canDrop() && !tileRightD.isGingerman() && !isRightGinger && tileRightD.m_bStableFlag)
                     {
                         tile.m_bUpdateGingermanFlag = true;
                         gingerManJump(ref tile, ref tileRightD);
@@ -6032,17 +5965,17 @@ namespace SODA
             gingerManTile.m_bStableFlag = false;
             targetTile.m_bStableFlag = false;
 
-            Vector3 target = gingerManTile.gameObject.transform.position;
-            Vector3 oth = targetTile.gameObject.transform.position;
+            Vector3 posSrc = gingerManTile.gameObject.transform.position;
+            Vector3 posDes = targetTile.gameObject.transform.position;
 
             // The two tiles trade cells; the gingerman's effect jumps with it.
-            LTDescr ltd = LeanTween.move(gingerManTile.gameObject, oth, fTotalTime);
-            LTDescr otdd = LeanTween.move(targetTile.gameObject, target, fTotalTime);
+            LTDescr ltd = LeanTween.move(gingerManTile.gameObject, posDes, fTotalTime);
+            LTDescr ltdTarget = LeanTween.move(targetTile.gameObject, posSrc, fTotalTime);
 
             ltd.setOnComplete(setStableFlag).setOnCompleteParam(gingerManTile.gameObject);
-            otdd.setOnComplete(setStableFlag).setOnCompleteParam(targetTile.gameObject);
+            ltdTarget.setOnComplete(setStableFlag).setOnCompleteParam(targetTile.gameObject);
 
-            gingerManTile.playGingermanJump(target, oth, fTotalTime);
+            gingerManTile.playGingermanJump(posSrc, posDes, fTotalTime);
             swapTileInMemory(ref gingerManTile, ref targetTile);
         }
 
@@ -6055,16 +5988,12 @@ namespace SODA
         {
 			// Time grows slower than distance. Example: distance 4 gives 4^0.6 ≈ 2.3, so 0.15*2.3
 			// ≈ 0.35 s.
-			float fTime_test = (float)System.Math.Pow(fDis, 0.6);
-            float fTime = 0.15f * fTime_test;
-            return fTime;
+            return 0.15f * (float)System.Math.Pow(fDis, 0.6);
         }
 
         public static float getShuffleTime2(float fDis)
         {
-            float fTime_test = fDis;
-            float fTime = 0.1f * fTime_test;
-            return fTime;
+            return 0.1f * fDis;
         }
 
         // 洗牌单个格子
@@ -6164,11 +6093,11 @@ namespace SODA
             float fOffx = Random.Range(-fOff, fOff);
             float fOffy = Random.Range(-fOff, fOff);
 
-            float fOffOne = Random.Range(-fOff, fOff);
-            float fOffTwo = Random.Range(-fOff, fOff);
+            float fOffxTwo = Random.Range(-fOff, fOff);
+            float fOffyTwo = Random.Range(-fOff, fOff);
 
             Vector3 posTargetOne = new Vector3(fOffx, fOffy, posOriOne.z);
-            Vector3 posTargetTwo = new Vector3(fOffOne, fOffTwo, posOriOne.z);
+            Vector3 posTargetTwo = new Vector3(fOffxTwo, fOffyTwo, posOriOne.z);
 
             float fDis = Vector3.Distance(tile1.gameObject.transform.position, posTargetOne);
             float fTime = getShuffleTime1(fDis);
@@ -6422,7 +6351,7 @@ namespace SODA
                 int value = Random.Range(0, 100);
 
                 string strP = string.Empty;
-                bool isHold = true;
+                bool isPropH = true;
 
                 // About 60% H (values 40 to 99) and 40% V.
                 if (value > 39)
@@ -6432,14 +6361,13 @@ namespace SODA
                 else
                 {
                     strP = "prop_V";
-                    isHold = false;
+                    isPropH = false;
                 }
 
                 Tile propTmp = getTileByTag(strP);
                 propTmp.m_bStableFlag = true;
-                // The H/V type set here must agree with the tag picked above.
                 propTmp.m_enumPropType = enumPROPTYPE.PropType_H;
-                if( ! isHold )
+                if( ! isPropH )
                 {
                     propTmp.m_enumPropType = enumPROPTYPE.PropType_V;
                 }
@@ -6483,9 +6411,8 @@ namespace SODA
             do
             {
                 int index = Random.Range(0, max);
-                bool flag = listRandomIndexs.Contains(index);
 
-                if (!flag)
+                if (!listRandomIndexs.Contains(index))
                 {
                     int keyTmp = (int)(LevelDataMapUtil.instance.m_curTileMap.MapSize.x * allBasicTiles[index].m_nRow + allBasicTiles[index].m_nCol);
                     if (!isFishTargetGrid(keyTmp))
@@ -6546,8 +6473,7 @@ namespace SODA
                         continue;
                     }
 
-                    bool rs = elem.isCanMoveProp();
-                    if (!rs)
+                    if (!elem.isCanMoveProp())
                     {
                         continue;
                     }
@@ -6596,9 +6522,8 @@ namespace SODA
                 score = 6;
             }
 
-            int curLevel = RamData.level;
-            bool tag = LevelDataMapUtil.instance.isTargetType(strTag);
-            if (tag)
+            bool isTarget = LevelDataMapUtil.instance.isTargetType(strTag);
+            if (isTarget)
             {
                 score = 200;
                 if (strTag.Contains("bear"))
