@@ -73,7 +73,7 @@ public static class SceneBuilder
 		return names;
 	}
 
-	// elemN, elemN_ufo, elemN_bomb, elemN_rocket, elemN_plane for the seven colours (CandyBlastUtil.refreshElemLogSprite).
+	// elemN, elemN_ufo, elemN_bomb, elemN_rocket, elemN_plane for the seven colours (CandyBlastUtil.refreshElemLogoSprite).
 	static string[] ElemLogoSpriteNames()
 	{
 		string[] suffixes = { "", "_ufo", "_bomb", "_rocket", "_plane" };

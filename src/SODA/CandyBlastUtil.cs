@@ -56,7 +56,7 @@ namespace SODA
 		}
 		
 		// reset elem logo sprite
-		public static void resetElemLogSprite()
+		public static void resetElemLogoSprite()
 		{
 			TileLayer layer = SodaUtil.getLayerByName("elem");
 			int nColStart = TileMap.GetInstance().getSubBoardStartX();
@@ -167,7 +167,7 @@ namespace SODA
 					if (elem == null) continue;
 					// The tile was already pulled into an earlier group by the flood fill, so it
 					// does not start a new one.
-					if (elem.m_nNeighborNo != (int)(-1)) continue;
+					if (elem.m_nNeighborNo != -1) continue;
 					// Tiles already marked for removal get no group and keep m_nNeighborNo at -1,
 					// which makes clicks on them do nothing.
 					if (elem.m_bIsNeedRemove)  continue;
@@ -182,11 +182,11 @@ namespace SODA
 			}
 			
 			// Runs after grouping because the logos depend on the final group sizes.
-			refreshElemLogSprite();
+			refreshElemLogoSprite();
 		}
 		
 		// refresh elem logo sprite
-		private static void refreshElemLogSprite()
+		private static void refreshElemLogoSprite()
 		{
 			// While this flag is set, no new combo hint is shown on prop groups, but hints on lone
 			// props are still hidden.
@@ -216,13 +216,13 @@ namespace SODA
 					{
 						for (int i = 0; i < nCnt; i++)
 						{
-							tFirst = tiles[i];
-							if (tFirst.m_bHasCombPropEffect)
+							Tile tile = tiles[i];
+							if (tile.m_bHasCombPropEffect)
 							{
 								continue;
 							}
-							tFirst.m_bHasCombPropEffect = true;
-							tFirst.showCombPropEffect();
+							tile.m_bHasCombPropEffect = true;
+							tile.showCombPropEffect();
 						}
 					}
 				}
@@ -264,27 +264,25 @@ namespace SODA
 						break;
 					}
 					
-					// This string is built but never read.
-					string strTag = "boosterlogo_elem/" + strLogoSpriteName;
 					for (int i = 0; i < nCnt; i++)
 					{
-						tFirst = tiles[i];
+						Tile tile = tiles[i];
 						// A tile that has never shown a logo, in a group too small for a reward,
 						// only records the name. Its sprite is already the plain one, so no swap
 						// is needed.
-						if (tFirst.m_strLogoElemName == string.Empty && enumRewardPropType == enumPROPTYPE.PropType_NULL)
+						if (tile.m_strLogoElemName == string.Empty && enumRewardPropType == enumPROPTYPE.PropType_NULL)
 						{
-							tFirst.m_strLogoElemName = strLogoSpriteName;
+							tile.m_strLogoElemName = strLogoSpriteName;
 						}		
 						else
 						{
-							if (tFirst.m_strLogoElemName == strLogoSpriteName)
+							if (tile.m_strLogoElemName == strLogoSpriteName)
 							{
 								continue;
 							}
-							tFirst.m_strLogoElemName = strLogoSpriteName;
+							tile.m_strLogoElemName = strLogoSpriteName;
 							Sprite sprLogo = getElemLogoSprite(strLogoSpriteName);
-							SpriteRenderer spr = tFirst.GetComponent<SpriteRenderer>();
+							SpriteRenderer spr = tile.GetComponent<SpriteRenderer>();
 							spr.sprite = sprLogo;
 						}
 					}
@@ -333,33 +331,33 @@ namespace SODA
 			int nEndRow = TileMap.GetInstance().getSubBoardEndY();
 			
 			// Each of the four slots holds a neighbor cell key, or -1: left, right, up, down.
-			int[] bIndex = new int[4]{-1,-1,-1,-1};
+			int[] nNeighborKeys = new int[4]{-1,-1,-1,-1};
 			// Each bound check leaves that direction as -1, so a tile on the sub-board edge never
 			// links to a cell outside it or wraps to the next row.
 			if (nCol > nStartCol) 
 			{
-				bIndex[0] = (int)(TileMap.GetInstance().MapSize.x * nRow + nCol - 1);
+				nNeighborKeys[0] = (int)(TileMap.GetInstance().MapSize.x * nRow + nCol - 1);
 			}
 			if (nCol < nEndCol - 1) 
 			{
-				bIndex[1] = (int)(TileMap.GetInstance().MapSize.x * nRow + nCol + 1);
+				nNeighborKeys[1] = (int)(TileMap.GetInstance().MapSize.x * nRow + nCol + 1);
 			}
 			if (nRow > nStartRow)
 			{
-				bIndex[2] = (int)(TileMap.GetInstance().MapSize.x * (nRow - 1) + nCol);
+				nNeighborKeys[2] = (int)(TileMap.GetInstance().MapSize.x * (nRow - 1) + nCol);
 			}
 			if (nRow < nEndRow - 1)
 			{
-				bIndex[3] = (int)(TileMap.GetInstance().MapSize.x * (nRow + 1) + nCol);
+				nNeighborKeys[3] = (int)(TileMap.GetInstance().MapSize.x * (nRow + 1) + nCol);
 			}
 			
 			for (int i = 0; i < 4; i++)
 			{
-				if (bIndex[i] == -1)
+				if (nNeighborKeys[i] == -1)
 				{
 					continue;
 				}
-				Tile neighbor = layer.Tiles[bIndex[i]];
+				Tile neighbor = layer.Tiles[nNeighborKeys[i]];
 				if (neighbor == null) continue;
 				
 				bool bIsSameKind = elem.isSameKind(neighbor);
@@ -385,7 +383,7 @@ namespace SODA
 			if (srcTile == null) return false;
 			
 			int nNeighborNo = srcTile.m_nNeighborNo;
-			if (nNeighborNo == (int)(-1)) return false;
+			if (nNeighborNo == -1) return false;
 			
 			List<Tile> neighborTiles = m_mapTileStatus[nNeighborNo];
 			int nCnt = neighborTiles.Count;
@@ -408,12 +406,11 @@ namespace SODA
 			// group-number check.
 			if (strElemTag == "elem7")
 			{
-				bool bIstrue = clickElem7(ref srcTile);
-				return bIstrue;
+				return clickElem7(ref srcTile);
 			}
 			
 			int nNeighborNo = srcTile.m_nNeighborNo;
-			if (nNeighborNo == (int)(-1)) return false;
+			if (nNeighborNo == -1) return false;
 			
 			List<Tile> neighborTiles = m_mapTileStatus[nNeighborNo];
 			int nCnt = neighborTiles.Count;
@@ -555,10 +552,10 @@ namespace SODA
 			for (int i = 1; i < cnt; i++)
 			{
 				// find max prop index
-				int curTag = (int)(neighborTiles[i].m_enumPropType);
-				int maxTag = (int)(neighborTiles[nMaxPropTypeIndex].m_enumPropType);
+				int nCurPropType = (int)(neighborTiles[i].m_enumPropType);
+				int nMaxPropType = (int)(neighborTiles[nMaxPropTypeIndex].m_enumPropType);
 				
-				if (curTag > maxTag)
+				if (nCurPropType > nMaxPropType)
 				{
 					nMaxPropTypeIndex = i;
 				}
@@ -575,10 +572,10 @@ namespace SODA
 			{
 				if (i == nMaxPropTypeIndex) continue;
 				
-				int curTag = (int)(neighborTiles[i].m_enumPropType);
-				int secondTag = (int)(neighborTiles[nSecondPropTypeIndex].m_enumPropType);
+				int nCurPropType = (int)(neighborTiles[i].m_enumPropType);
+				int nSecondPropType = (int)(neighborTiles[nSecondPropTypeIndex].m_enumPropType);
 				
-				if (curTag > secondTag)
+				if (nCurPropType > nSecondPropType)
 				{
 					nSecondPropTypeIndex = i;
 				}
@@ -623,7 +620,7 @@ namespace SODA
 			// When both or neither are on jam, no key is chosen here.
 			if (bJamGrid1 || bJamGrid2)
 			{
-				int nKey = (int)(-1);
+				int nKey = -1;
 				if (bJamGrid1 && !bJamGrid2)
 				{
 					nKey = (int)(TileMap.GetInstance().MapSize.x * propTile2.m_nRow + propTile2.m_nCol);
@@ -632,21 +629,21 @@ namespace SODA
 				{
 					nKey = (int)(TileMap.GetInstance().MapSize.x * propTile1.m_nRow + propTile1.m_nCol);
 				}
-				if (nKey != (int)(-1))
+				if (nKey != -1)
 				{
 					SodaJamUtil.delayGrowJam(nKey, 0.0f);
 				}
 			}
 			
-			enumPROPTYPE localEnumSelfPropType = propTile1.m_enumPropType;
-			enumPROPTYPE localEnumRewardPropType = propTile2.m_enumPropType;
+			enumPROPTYPE enumPropType1 = propTile1.m_enumPropType;
+			enumPROPTYPE enumPropType2 = propTile2.m_enumPropType;
 			
 			// A fish combined with a jam cell, without a type-5 prop, carries jam to its target.
 			// The flag is set on propTile2, which is the fish when the fish is second.
 			if (bJamGrid1 || bJamGrid2)
 			{
-				bool bIsTypeFish = (localEnumSelfPropType == enumPROPTYPE.PropType_FISH || localEnumRewardPropType == enumPROPTYPE.PropType_FISH);
-				bool bIsType5 = (localEnumSelfPropType == enumPROPTYPE.PropType_5 || localEnumRewardPropType == enumPROPTYPE.PropType_5);
+				bool bIsTypeFish = (enumPropType1 == enumPROPTYPE.PropType_FISH || enumPropType2 == enumPROPTYPE.PropType_FISH);
+				bool bIsType5 = (enumPropType1 == enumPROPTYPE.PropType_5 || enumPropType2 == enumPROPTYPE.PropType_5);
 				if (bIsTypeFish && !bIsType5)
 				{
 					propTile2.m_bNeedGrowJam = true;
@@ -657,46 +654,44 @@ namespace SODA
 			// propTile1 holds the higher enum value. The branches below assume that order, so a
 			// pair that only works one way round, such as fish then T, is reached only through the
 			// mirrored case.
-			if (localEnumSelfPropType == enumPROPTYPE.PropType_5)		// prop 5
+			if (enumPropType1 == enumPROPTYPE.PropType_5)		// prop 5
 			{
+				propTile1.m_bStableFlag = false;
+				TileMap.GetInstance().delaySetElemStableFlag(SodaUtil.m_fProp5Time,propTile1);
+				
+				propTile2.m_bStableFlag = false;
+				TileMap.GetInstance().delaySetElemStableFlag(SodaUtil.m_fProp5Time,propTile2);
+				
+				propTile1.m_nRemoveType = 3;
+				propTile2.m_nRemoveType = 3;
+				// Both props are cleared here, but their values were saved in the locals
+				// above, and the switch below uses those saved values.
+				propTile1.m_enumPropType = enumPROPTYPE.PropType_NULL;
+				propTile2.m_enumPropType = enumPROPTYPE.PropType_NULL;
+				
+				TileMap.GetInstance().delayRemoveElem(propTile1, SodaUtil.m_fProp5Time);
+				TileMap.GetInstance().delayRemoveElem(propTile2, SodaUtil.m_fProp5Time);
+				
+				switch (enumPropType2)
 				{
-					propTile1.m_bStableFlag = false;
-					TileMap.GetInstance().delaySetElemStableFlag(SodaUtil.m_fProp5Time,propTile1);
-					
-					propTile2.m_bStableFlag = false;
-					TileMap.GetInstance().delaySetElemStableFlag(SodaUtil.m_fProp5Time,propTile2);
-					
-					propTile1.m_nRemoveType = 3;
-					propTile2.m_nRemoveType = 3;
-					// Both props are cleared here, but their values were saved in the locals
-					// above, and the switch below uses those saved values.
-					propTile1.m_enumPropType = enumPROPTYPE.PropType_NULL;
-					propTile2.m_enumPropType = enumPROPTYPE.PropType_NULL;
-					
-					TileMap.GetInstance().delayRemoveElem(propTile1, SodaUtil.m_fProp5Time);
-					TileMap.GetInstance().delayRemoveElem(propTile2, SodaUtil.m_fProp5Time);
-					
-					switch (localEnumRewardPropType)
-					{
-					case enumPROPTYPE.PropType_5:
-						SodaUtil.two5Swap(ref propTile1,ref propTile2);
-						break;
-					case enumPROPTYPE.PropType_T:
-						SodaUtil.UsePropComb5andT(ref propTile1,ref propTile2);
-						break;
-					case enumPROPTYPE.PropType_H:
-					case enumPROPTYPE.PropType_V:
-						SodaUtil.UsePropComb5andH(ref propTile1,ref propTile2);
-						break;
-					case enumPROPTYPE.PropType_FISH:
-						SodaUtil.UsePropComb5andFISH(ref propTile1, ref propTile2);
-						break;
-					}
+				case enumPROPTYPE.PropType_5:
+					SodaUtil.two5Swap(ref propTile1,ref propTile2);
+					break;
+				case enumPROPTYPE.PropType_T:
+					SodaUtil.UsePropComb5andT(ref propTile1,ref propTile2);
+					break;
+				case enumPROPTYPE.PropType_H:
+				case enumPROPTYPE.PropType_V:
+					SodaUtil.UsePropComb5andH(ref propTile1,ref propTile2);
+					break;
+				case enumPROPTYPE.PropType_FISH:
+					SodaUtil.UsePropComb5andFISH(ref propTile1, ref propTile2);
+					break;
 				}
 			}
-			else if (localEnumSelfPropType == enumPROPTYPE.PropType_T)		// self prop is T
+			else if (enumPropType1 == enumPROPTYPE.PropType_T)		// self prop is T
 			{
-				switch (localEnumRewardPropType)
+				switch (enumPropType2)
 				{
 				case enumPROPTYPE.PropType_T:
 					SodaUtil.twoTSwap(ref propTile1, ref propTile2);
@@ -710,16 +705,16 @@ namespace SODA
 					break;
 				}
 			}
-			else if (localEnumSelfPropType == enumPROPTYPE.PropType_H || localEnumSelfPropType == enumPROPTYPE.PropType_V)		// self prop is V or H
+			else if (enumPropType1 == enumPROPTYPE.PropType_H || enumPropType1 == enumPROPTYPE.PropType_V)		// self prop is V or H
 			{
-				switch (localEnumRewardPropType)
+				switch (enumPropType2)
 				{
 				case enumPROPTYPE.PropType_H:
 				case enumPROPTYPE.PropType_V:
 					SodaUtil.swap4Vand4H(ref propTile1, ref propTile2);
 					break;
 				case enumPROPTYPE.PropType_FISH:
-					if (localEnumSelfPropType == enumPROPTYPE.PropType_H)
+					if (enumPropType1 == enumPROPTYPE.PropType_H)
 					{
 						UsePropCombHandFISH(ref propTile1, ref propTile2);
 					}
@@ -730,15 +725,15 @@ namespace SODA
 					break;
 				}
 			}
-			else if (localEnumSelfPropType == enumPROPTYPE.PropType_FISH)		// self prop is FISH
+			else if (enumPropType1 == enumPROPTYPE.PropType_FISH)		// self prop is FISH
 			{
-				switch (localEnumRewardPropType)
+				switch (enumPropType2)
 				{
 				case enumPROPTYPE.PropType_FISH:
 					// The group is looked up through propTile1's group number, and its size is
 					// passed on to twoFishSwap.
-					int nkeyFish = propTile1.m_nNeighborNo;
-					List<Tile> tilesFish = m_mapTileStatus[nkeyFish];
+					int nNeighborNoFish = propTile1.m_nNeighborNo;
+					List<Tile> tilesFish = m_mapTileStatus[nNeighborNoFish];
 					int tilesFishCnt = tilesFish.Count;
 					SodaUtil.twoFishSwap(ref propTile1,ref propTile2,tilesFishCnt);
 					break;
@@ -756,7 +751,7 @@ namespace SODA
 			
 			Vector3 targetTilePos = new Vector3(0.0f, 0.0f, 0.0f);
 			// fish blast
-			enumTILETYPE enumFishType = SodaUtil.fishSelectRandomTile(ref propFish, ref targetTilePos, !propFish.m_bJamBeeFlag);
+			SodaUtil.fishSelectRandomTile(ref propFish, ref targetTilePos, !propFish.m_bJamBeeFlag);
 			Vector3 srcPos = propFish.transform.position;
 			float fDis = Vector3.Distance(srcPos, targetTilePos);
 			float fFlyTime = SodaUtil.getFishFlyTime(fDis);
@@ -861,7 +856,7 @@ namespace SODA
 			
 			Vector3 targetTilePos = new Vector3(0.0f, 0.0f, 0.0f);
 			// fish blast
-			enumTILETYPE enumFishType = SodaUtil.fishSelectRandomTile(ref propFish, ref targetTilePos,!propFish.m_bJamBeeFlag);
+			SodaUtil.fishSelectRandomTile(ref propFish, ref targetTilePos,!propFish.m_bJamBeeFlag);
 			Vector3 srcPos = propFish.transform.position;
 			float fDis = Vector3.Distance(srcPos, targetTilePos);
 			float fFlyTime = SodaUtil.getFishFlyTime(fDis);
@@ -977,7 +972,7 @@ namespace SODA
 
 			Vector3 targetTilePos = new Vector3(0.0f, 0.0f, 0.0f);
 			// fish blast
-			enumTILETYPE enumFishType = SodaUtil.fishSelectRandomTile(ref propFish, ref targetTilePos,!propFish.m_bJamBeeFlag);
+			SodaUtil.fishSelectRandomTile(ref propFish, ref targetTilePos,!propFish.m_bJamBeeFlag);
 			
 			Vector3 srcPos = propFish.transform.position;
 			
@@ -1136,7 +1131,7 @@ namespace SODA
 		public static bool clickElem7(ref Tile srcTile)
 		{
 			int nNeighborNo = srcTile.m_nNeighborNo;
-			if (nNeighborNo == (int)(-1)) return false;
+			if (nNeighborNo == -1) return false;
 			
 			List<Tile> neighborTiles = m_mapTileStatus[nNeighborNo];
 			int nCnt = neighborTiles.Count;
@@ -1158,7 +1153,6 @@ namespace SODA
 			}
 			else if (enumRewardPropType == enumPROPTYPE.PropType_T)
 			{
-				int key = (int)(TileMap.GetInstance().MapSize.x * srcTile.m_nRow + srcTile.m_nCol);
 				// The same tile is passed as both sides of the T+T swap.
 				SodaUtil.twoTSwap(ref srcTile, ref srcTile);
 				return true;
@@ -1167,8 +1161,7 @@ namespace SODA
 			{
 				// The rocket's direction comes from the group's shape: a wide group becomes
 				// PropType_V and a tall one PropType_H.
-				bool bIstrue = isHorizontalNeighbors(nNeighborNo);
-				if (bIstrue)
+				if (isHorizontalNeighbors(nNeighborNo))
 				{
 					enumRewardPropType = enumPROPTYPE.PropType_V;
 				}
@@ -1213,15 +1206,12 @@ namespace SODA
 			bool bIsJamGrid = SodaJamUtil.isJamGridByTile(srcTile);
 			if (bIsJamGrid)
 			{
-				int key = (int)(TileMap.GetInstance().MapSize.x * srcTile.m_nRow + srcTile.m_nCol);
-				// The key is computed but never read. Only the jam flag is passed on.
 				TileMap.GetInstance().m_bSwapJamProp5 = true;
 			}
 			TileMap.GetInstance().m_bTwoProp5Time = true;
 			// effect
 			int nCntElem5 = 1;
 			TileMap.GetInstance().handleProp55Timer(0.7f, nCntElem5, srcTile.m_nCol, srcTile.m_nRow);
-			return;
 		}
 	}
 }

@@ -20,13 +20,13 @@ namespace SODA{
         public float  m_fSortValue     =  0;
         public int    m_nRoundx        =  0;
         public int    m_nRoundy        =  0;
-        public int    m_nRow           =  0;
-        public int    m_nCol           =  0;
         /// <summary>
         /// Row and column are the piece's current cell; drop() with the old path rewrites them to
         /// the landing cell before the tween finishes, so they describe the destination while the
         /// piece is still moving.
         /// </summary>
+        public int    m_nRow           =  0;
+        public int    m_nCol           =  0;
         public int    m_nFallIndex     =  -1;
         public bool   m_bIsNeedRemove  =  false;
         public bool   m_bHasRemoved    =  false;
@@ -335,9 +335,9 @@ namespace SODA{
         public bool isCoveredByTrans()
         {
             TileLayer tileLayer = SodaUtil.getLayerByName("trans");
-            int nextKey = (int)(TileMap.GetInstance().MapSize.x*m_nRow + m_nCol);
-            Tile nextTile = tileLayer.Tiles[nextKey];
-            if(nextTile != null)
+            int nTileKey = (int)(TileMap.GetInstance().MapSize.x*m_nRow + m_nCol);
+            Tile transTile = tileLayer.Tiles[nTileKey];
+            if(transTile != null)
             {
                 return true;
             }
@@ -489,9 +489,9 @@ namespace SODA{
             // Any two props match each other regardless of tag, unless either cell is a net cell.
             if (tile.m_enumPropType != enumPROPTYPE.PropType_NONE && m_enumPropType != enumPROPTYPE.PropType_NONE)
             {
-                bool s_item = SodaUtil.isNetTileKey(srcKey);
-                bool d_item = SodaUtil.isNetTileKey(desKey);
-                if (s_item || d_item)
+                bool bSrcNet = SodaUtil.isNetTileKey(srcKey);
+                bool bDesNet = SodaUtil.isNetTileKey(desKey);
+                if (bSrcNet || bDesNet)
                     return false;
 
                 return true;
@@ -520,8 +520,7 @@ namespace SODA{
         /// </summary>
         public bool isGridElem()
         {
-            bool flag = (m_strTag.Contains("elem") ||m_strTag == "bubble");
-            return flag;
+            return (m_strTag.Contains("elem") ||m_strTag == "bubble");
         }
 
         /// <summary>
@@ -530,9 +529,7 @@ namespace SODA{
         public bool isBottleElem()
         {
             String mytag =  this.gameObject.tag;
-            bool flag=mytag.Contains("_bottle");
-
-            return flag;
+            return mytag.Contains("_bottle");
         }
 
         /// <summary>
@@ -541,18 +538,18 @@ namespace SODA{
         public bool isCanMove() 
         {
             TileLayer tileLayerNet = SodaUtil.getLayerByName("net");
-            TileLayer tileLayerTransform = SodaUtil.getLayerByName("netTerrain");
+            TileLayer tileLayerNetTerrain = SodaUtil.getLayerByName("netTerrain");
             TileLayer tileLayerTrans = SodaUtil.getLayerByName("trans");
             TileLayer tileLayerCookie = SodaUtil.getLayerByName("cookie");
-            int nextKey = (int)(TileMap.GetInstance().MapSize.x * m_nRow + m_nCol);
+            int nTileKey = (int)(TileMap.GetInstance().MapSize.x * m_nRow + m_nCol);
 
-            if (tileLayerNet.Tiles[nextKey] != null)
+            if (tileLayerNet.Tiles[nTileKey] != null)
                 return false;
-            if (tileLayerTransform.Tiles[nextKey] != null)
+            if (tileLayerNetTerrain.Tiles[nTileKey] != null)
                 return false;
-            if (tileLayerTrans.Tiles[nextKey] != null)
+            if (tileLayerTrans.Tiles[nTileKey] != null)
                 return false;
-            if (tileLayerCookie.Tiles[nextKey] != null)
+            if (tileLayerCookie.Tiles[nTileKey] != null)
                 return false;
 
             return true;
@@ -749,8 +746,7 @@ namespace SODA{
             // A path of one point or none means no move.
             if( pathLength <= 1 )	return;
 
-            int nSegsCnt	=	1;
-            nSegsCnt =	parseDropPath( bNewFunc );
+            int nSegsCnt	=	parseDropPath( bNewFunc );
 
             if( nSegsCnt == 1 )
             {
@@ -784,8 +780,8 @@ namespace SODA{
             // free and the landing cell taken during the fall.
             if ( ! bNewFunc )
             {
-                int newKey = (int)(SodaUtil.m_tileMapInstance.MapSize.x*m_nRow + m_nCol);
-                tileLayerElem.Tiles[newKey] = null;     //reset the old flag
+                int oldKey = (int)(SodaUtil.m_tileMapInstance.MapSize.x*m_nRow + m_nCol);
+                tileLayerElem.Tiles[oldKey] = null;     //reset the old flag
 
                 Vector2 tilePath = m_dropPath[pathLength - 1];
                 Vector2 pathIndex = SodaUtil.TransformPositionToGridIndex(tilePath);
@@ -837,14 +833,14 @@ namespace SODA{
 
                 Vector2 currPoint0 = SodaUtil.TransformPositionToGridIndex( currPoint );
                 Vector2 nextPoint0 = SodaUtil.TransformPositionToGridIndex( nextPoint );
-                int bottomX	=	TileMap.GetInstance().getSubBoardStartX();
-                int bottomY	=	TileMap.GetInstance().getSubBoardStartY();
-                int topX	=	TileMap.GetInstance().getSubBoardEndX();
-                int topY	=	TileMap.GetInstance().getSubBoardEndY();
+                int nStartX	=	TileMap.GetInstance().getSubBoardStartX();
+                int nStartY	=	TileMap.GetInstance().getSubBoardStartY();
+                int nEndX	=	TileMap.GetInstance().getSubBoardEndX();
+                int nEndY	=	TileMap.GetInstance().getSubBoardEndY();
                 // Steps outside the sub-board are not examined for a cut.
-                if( currPoint0.x < bottomX || currPoint0.y < bottomY )
+                if( currPoint0.x < nStartX || currPoint0.y < nStartY )
                     continue;
-                if( nextPoint0.x>=topX || nextPoint0.y>=topY )
+                if( nextPoint0.x>=nEndX || nextPoint0.y>=nEndY )
                     continue;
 
                 int dir0 = SodaUtil.getDirIndex( ( int ) currPoint0.y, ( int ) currPoint0.x );
@@ -867,8 +863,8 @@ namespace SODA{
                     int nStartPre_nRow = nStartPreKey/(int)TileMap.GetInstance().MapSize.x;//前一个点的行列
                     int nStartPre_nCol = nStartPreKey%(int)TileMap.GetInstance().MapSize.x;
 
-                    int nEndPre_nRow = nEndNextKey/(int)TileMap.GetInstance().MapSize.x;//下一个点的行列
-                    int nEndPre_nCol = nEndNextKey%(int)TileMap.GetInstance().MapSize.x;
+                    int nEndNext_nRow = nEndNextKey/(int)TileMap.GetInstance().MapSize.x;//下一个点的行列
+                    int nEndNext_nCol = nEndNextKey%(int)TileMap.GetInstance().MapSize.x;
 
                     // Mirrors the cell before the start through the start, giving the cell one
                     // step beyond it, e.g. previous (4, 2) and start (5, 2) give (6, 2); the piece
@@ -877,8 +873,8 @@ namespace SODA{
                     int nextMove_nRow = (int)( 2 * currPoint0.y - nStartPre_nRow );
                     int nextMove_nCol = (int)( 2 * currPoint0.x - nStartPre_nCol );
 
-                    int nextMove_endRow = (int)( 2 * nextPoint0.y - nEndPre_nRow );
-                    int nextMove_endCol = (int)( 2 * nextPoint0.x - nEndPre_nCol );
+                    int nextMove_endRow = (int)( 2 * nextPoint0.y - nEndNext_nRow );
+                    int nextMove_endCol = (int)( 2 * nextPoint0.x - nEndNext_nCol );
 
                     Vector2 vTile = SodaUtil.GetGridIndexPosInWorldSpace( new Vector2( nextMove_nCol, nextMove_nRow ) );
                     Vector2 vTile1 = SodaUtil.GetGridIndexPosInWorldSpace( new Vector2( nextMove_endCol, nextMove_endRow ) );
@@ -914,20 +910,20 @@ namespace SODA{
         private void dropSegMovePath()
         {
             int nTotalSegs = m_mapSegMovePaths.Count;
-            List<Vector2> segePath = m_mapSegMovePaths[ m_nCurDropPathIndex ];
+            List<Vector2> segPath = m_mapSegMovePaths[ m_nCurDropPathIndex ];
             if( m_nCurDropPathIndex > 1 )
             {
-                Vector2 headPoint = segePath[ 0 ];
+                Vector2 headPoint = segPath[ 0 ];
                 this.transform.position = new Vector3( headPoint.x, headPoint.y, -5f );
             }
 
-            int pathLength = segePath.Count;
+            int pathLength = segPath.Count;
             int ControlPointCounts = 4 * ( pathLength - 1 );
             Vector3[] path = new Vector3[ControlPointCounts];
             for( int i = 0 ; i < pathLength - 1 ; i++ )
             {
-                Vector2 currPoint = segePath[ i ];
-                Vector2 nextPoint = segePath[ i + 1 ];
+                Vector2 currPoint = segPath[ i ];
+                Vector2 nextPoint = segPath[ i + 1 ];
 
                 path[ 4 * i ] = new Vector3( currPoint.x, currPoint.y, -5f );
                 path[ 4 * i + 1 ] = new Vector3( currPoint.x, currPoint.y, -5f );
@@ -936,7 +932,7 @@ namespace SODA{
             }
 
             LTBezierPath ltPath = new LTBezierPath( path );
-            float droptime = getDropTime( segePath );
+            float droptime = getDropTime( segPath );
             LTDescr ltd = LeanTween.move( gameObject, ltPath.pts, droptime ).setEase( LeanTweenType.easeInQuad )
                .setOrientToPath2d( false );
             ltd.setOnComplete( ()=>{
@@ -958,23 +954,23 @@ namespace SODA{
         /// </summary>
         public void bounce()
         {
-            float fCurScaleX = 0.0f;
-            float fCurScaleY = 0.0f;
+            float fOffsetX = 0.0f;
+            float fOffsetY = 0.0f;
 
             enumDropDir dir = SodaUtil.getGridDropDir(m_nRow, m_nCol);
             switch (dir)
             {
                 case enumDropDir.DropDir_TB:
-                    fCurScaleY = 0.105f;
+                    fOffsetY = 0.105f;
                     break;
                 case enumDropDir.DropDir_BT:
-                    fCurScaleY = -0.05f;
+                    fOffsetY = -0.05f;
                     break;
                 case enumDropDir.DropDir_LR:
-                    fCurScaleX = -0.05f;
+                    fOffsetX = -0.05f;
                     break;
                 case enumDropDir.DropDir_RL:
-                    fCurScaleX = 0.05f;
+                    fOffsetX = 0.05f;
                     break;
                 default:
                     break;
@@ -984,7 +980,7 @@ namespace SODA{
             List<Vector2> path = new List<Vector2>();
 
             Vector2 v2 = v1;
-            Vector2 v3 = v2 + new Vector2(fCurScaleX, fCurScaleY);
+            Vector2 v3 = v2 + new Vector2(fOffsetX, fOffsetY);
             Vector2 v4 = v2;
 
             path.Add(v2);
@@ -1019,22 +1015,22 @@ namespace SODA{
             if (gameObj == null)
                 return;
 
-            Tile tileCpmpoment = gameObj.GetComponent(typeof(Tile)) as Tile;
-            if (tileCpmpoment == null)
+            Tile tileComponent = gameObj.GetComponent(typeof(Tile)) as Tile;
+            if (tileComponent == null)
                 return;
 
-            tileCpmpoment.m_bStableFlag = true;
+            tileComponent.m_bStableFlag = true;
             if(m_dropPath.Count <= 0)
                 return;
 
-            int bottomX = TileMap.GetInstance().getSubBoardStartX();
-            int bottomY = TileMap.GetInstance().getSubBoardStartY();
-            int topX = TileMap.GetInstance().getSubBoardEndX();
-            int topY = TileMap.GetInstance().getSubBoardEndY();
+            int nStartX = TileMap.GetInstance().getSubBoardStartX();
+            int nStartY = TileMap.GetInstance().getSubBoardStartY();
+            int nEndX = TileMap.GetInstance().getSubBoardEndX();
+            int nEndY = TileMap.GetInstance().getSubBoardEndY();
             // Landed means the final cell lies inside the sub-board; only such landings may play
             // the landing sound.
             bool isLandedTile = false;
-            if (tileCpmpoment.m_nCol >= bottomX && tileCpmpoment.m_nCol <= topX - 1 && tileCpmpoment.m_nRow >= bottomY && tileCpmpoment.m_nRow <= topY - 1)
+            if (tileComponent.m_nCol >= nStartX && tileComponent.m_nCol <= nEndX - 1 && tileComponent.m_nRow >= nStartY && tileComponent.m_nRow <= nEndY - 1)
             {
                 isLandedTile = true;
             }
@@ -1059,10 +1055,10 @@ namespace SODA{
             {
                 // Without bounce the piece is snapped back to full scale, or to the configured
                 // element scale for tags that use it.
-                Vector3 smallerSize = new Vector3( 1f, 1f, 1f );
+                Vector3 targetSize = new Vector3( 1f, 1f, 1f );
                 if ( Util.isNeedScaleElem( m_strTag ) )
-                    smallerSize *= Config.ELEMSCALE;
-                LeanTween.scale( gameObject, smallerSize, 0.02f );
+                    targetSize *= Config.ELEMSCALE;
+                LeanTween.scale( gameObject, targetSize, 0.02f );
             }
         }
 
@@ -1070,11 +1066,11 @@ namespace SODA{
         {
             GameObject gameObj = obj as GameObject;
 
-            Tile tileCpmpoment = gameObj.GetComponent(typeof(Tile)) as Tile;
-            if (tileCpmpoment != null)
+            Tile tileComponent = gameObj.GetComponent(typeof(Tile)) as Tile;
+            if (tileComponent != null)
             {
                 LTDescr ltd = LeanTween.scale(gameObject, new Vector3(0.98f, 1.02f, 1.0f), 0.08f);
-                ltd.setOnComplete(this.setDropScaleComplete2).setOnCompleteParam(tileCpmpoment.gameObject);
+                ltd.setOnComplete(this.setDropScaleComplete2).setOnCompleteParam(tileComponent.gameObject);
             }
         }
 
@@ -1082,8 +1078,8 @@ namespace SODA{
         {
             GameObject gameObj = obj as GameObject;
 
-            Tile tileCpmpoment = gameObj.GetComponent(typeof(Tile)) as Tile;
-            if (tileCpmpoment != null)
+            Tile tileComponent = gameObj.GetComponent(typeof(Tile)) as Tile;
+            if (tileComponent != null)
             {
                 LeanTween.scale(gameObject, new Vector3(1.0f, 1.0f, 1.0f), 0.09f);
             }
@@ -1093,11 +1089,11 @@ namespace SODA{
         {
             GameObject gameObj = obj as GameObject;
 
-            Tile tileCpmpoment = gameObj.GetComponent(typeof(Tile)) as Tile;
-            if (tileCpmpoment != null)
+            Tile tileComponent = gameObj.GetComponent(typeof(Tile)) as Tile;
+            if (tileComponent != null)
             {
                 LTDescr ltd = LeanTween.scale(gameObject, new Vector3(0.99f, 1.01f, 1.0f), 0.06f);
-                ltd.setOnComplete(this.setDropScaleComplete4).setOnCompleteParam(tileCpmpoment.gameObject);
+                ltd.setOnComplete(this.setDropScaleComplete4).setOnCompleteParam(tileComponent.gameObject);
             }
         }
 
@@ -1105,8 +1101,8 @@ namespace SODA{
         {
             GameObject gameObj = obj as GameObject;
 
-            Tile tileCpmpoment = gameObj.GetComponent(typeof(Tile)) as Tile;
-            if (tileCpmpoment != null)
+            Tile tileComponent = gameObj.GetComponent(typeof(Tile)) as Tile;
+            if (tileComponent != null)
             {
                 LeanTween.scale(gameObject, new Vector3(1.0f, 1.0f, 1.0f), 0.06f);
             }
@@ -1117,13 +1113,13 @@ namespace SODA{
             // Expects an object array holding a Tile and then a TILEPOINT; the move runs to the
             // point and back twice before the piece is marked stable.
             object[] args       =   obj as object [];
-            Tile tileCpmpoment  =   args[ 0 ] as Tile;
+            Tile tileComponent  =   args[ 0 ] as Tile;
             TILEPOINT p         =   args[ 1 ] as TILEPOINT;
 
-            if ( tileCpmpoment != null )
+            if ( tileComponent != null )
             {
-                LTDescr ltd = LeanTween.move( tileCpmpoment.gameObject, new Vector2( p.pos.x, p.pos.y ), 0.1f ).setRepeat( 2 ).setLoopPingPong();
-                ltd.setOnComplete( SodaUtil.setStableFlag ).setOnCompleteParam( tileCpmpoment.gameObject );
+                LTDescr ltd = LeanTween.move( tileComponent.gameObject, new Vector2( p.pos.x, p.pos.y ), 0.1f ).setRepeat( 2 ).setLoopPingPong();
+                ltd.setOnComplete( SodaUtil.setStableFlag ).setOnCompleteParam( tileComponent.gameObject );
             }
         }
         
@@ -1150,7 +1146,7 @@ namespace SODA{
 
                 enumDropDir tileDropDir = SodaUtil.getGridDropDir( tempRow, tempCol );
 
-                bool flag = true;
+                bool bBlocked = true;
                 Tile nextElemTile = tileLayer.Tiles[nextKey];
                 int nextAcc_nRow = nextKey / (int)SodaUtil.m_tileMapInstance.MapSize.x;
                 int nextAcc_nCol = nextKey % (int)SodaUtil.m_tileMapInstance.MapSize.x;
@@ -1158,7 +1154,7 @@ namespace SODA{
                 {
                     tempRow = nextAcc_nRow;
                     tempCol = nextAcc_nCol;
-                    flag = false;
+                    bBlocked = false;
                     flagNewPos = true;
                 }
                 else if ( SodaUtil.m_tileMapInstance.m_bLevelCanDropNewElem == true && !SodaUtil.m_tileMapInstance.m_bUseFishPropTime) 
@@ -1222,7 +1218,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow - 1;
                                     tempCol = tempCol - 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1237,7 +1233,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow - 1;
                                     tempCol = tempCol + 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1257,7 +1253,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow + 1;
                                     tempCol = tempCol - 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1272,7 +1268,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow + 1;
                                     tempCol = tempCol + 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1291,7 +1287,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow - 1;
                                     tempCol = tempCol + 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1306,7 +1302,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow + 1;
                                     tempCol = tempCol + 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1325,7 +1321,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow - 1;
                                     tempCol = tempCol - 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1340,7 +1336,7 @@ namespace SODA{
                                 {
                                     tempRow = tempRow + 1;
                                     tempCol = tempCol - 1;
-                                    flag = false;
+                                    bBlocked = false;
                                     flagNewPos = true;
                                 }
                             }
@@ -1352,7 +1348,7 @@ namespace SODA{
                     }
                 }
 
-                if ( flag )
+                if ( bBlocked )
                 {
                     breakFlag = true;
                     break;
