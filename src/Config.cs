@@ -61,7 +61,7 @@ public class Config
 	public static readonly string FB_SENDHEART_KEY = "sendheart";
 
 	/// <summary>
-	/// Tag list of probability tiles; code elsewhere may rely on this order as well as the names.
+	/// Tag list of probability tiles.
 	/// </summary>
 	public static readonly string[] PROBTILE_TAG = new string[] { 
 		"pretzelProb",
@@ -73,9 +73,6 @@ public class Config
 		"elem7Prob"
 	};
 
-	/// <summary>
-	/// Target keys; TargetInfo.key is expected to be one of these.
-	/// </summary>
 	public static readonly string[] TARGET_KEY = new string[] { 
         "net", 
         "netTerrain", 
@@ -96,7 +93,7 @@ public class Config
     };
 
 	/// <summary>
-	/// Entries are keyed by GAMEITEM_KEY, so the two arrays must stay in step.
+	/// Entries are keyed by GAMEITEM_KEY, so the array and the dictionary must stay in step.
 	/// </summary>
 	public static readonly Dictionary<string, GameItem> GAMEITEMS = new Dictionary<string, GameItem>() { 
 		{GAMEITEM_KEY[0], new GameItem(){key=GAMEITEM_KEY[0], name="Lollipop",description="Smash any gummy or item!",cost=15}},

@@ -259,8 +259,6 @@ public partial class LevelDataMapUtil : MonoBehaviour
 	private void ParseLevelDataVersion1 (ref LevelData data)
 	{
 		m_nTotalSubLevelNum = 1;
-		int version = data.nVersion;
-		int levelID = data.nLevelID;
 		Transform transMap = this.transform.FindChild ("Tile Map");
 		if (transMap == null) {
 			CookieLog.Log ("--- error! --- ParseLevelDataVersion1() -- transform.FindChild(Tile Map)==null");
@@ -499,8 +497,6 @@ public partial class LevelDataMapUtil : MonoBehaviour
 
 	private void ParseLevelDataMultiLevelCustomProb (ref LevelDataMultiLevelCustomProb data)
 	{
-		int version = data.nVersion;
-		int levelID = data.nLevelID;
 		m_mapCustomProb = data.mapCustomProb;
 		List<SubLevelData> listSubLevelData = data.listSubLevelData;
 		ParseListSubLevelData (ref listSubLevelData);
@@ -508,8 +504,6 @@ public partial class LevelDataMapUtil : MonoBehaviour
 
 	private void ParseLevelDataMultiLevel (ref LevelDataMultiLevel data)
 	{
-		int version = data.nVersion;
-		int levelID = data.nLevelID;
 		List<SubLevelData> listSubLevelData = data.listSubLevelData;
 		ParseListSubLevelData (ref listSubLevelData);
 	}
@@ -552,7 +546,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 				string tag = tileParam.strTag;
 				// Big boards index by the full map width, so row 12 col 5 on a 15-wide board is
 				// 12*15+5 = 185.
-				int currentIndex = (int)(row * tileMap.m_nTotalMapWidth + col);
+				int currentIndex = row * tileMap.m_nTotalMapWidth + col;
 
 				// create tile
 				Tile tile = SodaUtil.getTileByTag (tag);
@@ -588,7 +582,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 			CookieLog.Log ("------error!------");
 			return;
 		}
-		int nBoardCount = 0;
+		int nBoardIndex = 0;
 		for (int row = 0; row < tileMap.m_nTotalMapHeight; row++) {
 			for (int col = 0; col < tileMap.m_nTotalMapWidth; col++) {
 				int index = tileMap.m_nTotalMapWidth * row + col;
@@ -599,10 +593,10 @@ public partial class LevelDataMapUtil : MonoBehaviour
 				// Board markers carry a single-digit board number at character 5 of the tag, which
 				// limits a big board to boards 0–9.
 				string strNum = boardTile.m_strTag.Substring (5, 1);
-				nBoardCount = int.Parse (strNum);
+				nBoardIndex = int.Parse (strNum);
 
 				subBoardInfo newInfo = new subBoardInfo ();
-				newInfo.m_nSubBoardIndex = nBoardCount;
+				newInfo.m_nSubBoardIndex = nBoardIndex;
 				newInfo.m_nCentx = boardTile.m_nCol;
 				newInfo.m_nCenty = boardTile.m_nRow;
 				// Each sub-board is a 9x9 window centred on its marker, so a marker at column 13
@@ -619,8 +613,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 		// Markers are found in row-major order, so they are re-sorted by board number; the preview
 		// and play order depend on this order.
 		tileMap.m_listSubBoardInfos.Sort (delegate(subBoardInfo p1, subBoardInfo p2) {
-			int compareIndex = p1.m_nSubBoardIndex.CompareTo(p2.m_nSubBoardIndex);
-			return compareIndex;
+			return p1.m_nSubBoardIndex.CompareTo(p2.m_nSubBoardIndex);
 		});
 	}
 
@@ -654,7 +647,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 
 		transNext.gameObject.SetActive (true);
 
-		LTDescr tween1_0 = LeanTween.move (transPre.gameObject, new Vector2 (-15.0f, 0.0f), 2.0f).setEase (LeanTweenType.easeInOutSine);
+		LeanTween.move (transPre.gameObject, new Vector2 (-15.0f, 0.0f), 2.0f).setEase (LeanTweenType.easeInOutSine);
 		LTDescr tween1_1 = LeanTween.move (transNext.gameObject, new Vector2 (0.0f, 0.0f), 2.0f).setEase (LeanTweenType.easeInOutSine);
 		tween1_1.setOnComplete (delegate() {
 			initRunTileMap (m_nCurMapIndex);
@@ -776,7 +769,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 			fTime = fTime - (m_nTotalSubLevelNum-3)*0.4f;
 		}
 
-		LTDescr tween1_0 = LeanTween.move (curPreviewMapTrans.gameObject, new Vector2 (10.0f, 0.0f), fTime).setEase (LeanTweenType.easeInOutSine);
+		LeanTween.move (curPreviewMapTrans.gameObject, new Vector2 (10.0f, 0.0f), fTime).setEase (LeanTweenType.easeInOutSine);
 		LTDescr tween1_1 = LeanTween.move (transPre.gameObject, new Vector2 (0.0f, 0.0f), fTime).setEase (LeanTweenType.easeInOutSine);
 		tween1_1.setOnComplete (delegate() {
 			curPreviewMapTrans.gameObject.SetActive (false);
@@ -835,7 +828,7 @@ public partial class LevelDataMapUtil : MonoBehaviour
 
 		float fTime = 2.2f * nCurPreMapIndex;
 
-		LTDescr tween1_0 = LeanTween.move (curPreviewMapTrans.gameObject, new Vector2 (10.0f, 0.0f), 2.0f).setEase (LeanTweenType.easeInOutSine);
+		LeanTween.move (curPreviewMapTrans.gameObject, new Vector2 (10.0f, 0.0f), 2.0f).setEase (LeanTweenType.easeInOutSine);
 		LTDescr tween1_1 = LeanTween.move (transPre.gameObject, new Vector2 (0.0f, 0.0f), fTime).setEase (LeanTweenType.easeInOutSine);
 		tween1_1.setOnComplete (delegate() {
 			curPreviewMapTrans.gameObject.SetActive (false);
@@ -903,11 +896,11 @@ public partial class LevelDataMapUtil : MonoBehaviour
 		}
 
 		// use the last board ,not the first
-		int nCurBigBoardNum = 4*(nTotalBoardNum-1);
+		int nPathPointCount = 4*(nTotalBoardNum-1);
 		// LeanTween bezier paths take groups of four points (start, two controls, end). Each hop
 		// between boards repeats its end points as controls, so it travels in a straight line,
 		// which needs 4*(boards-1) points.
-		Vector3[] ptsScale = new Vector3[nCurBigBoardNum];
+		Vector3[] ptsScale = new Vector3[nPathPointCount];
 		int nDesIndex = 0;
 		for (int i = nTotalBoardNum-1; i > 0; i--) {
 			info = m_curTileMap.m_listSubBoardInfos [i];
@@ -964,12 +957,12 @@ public partial class LevelDataMapUtil : MonoBehaviour
 	/// </summary>
 	private void previewBigBoardMap_nut()
 	{
-		int nCurBigBoardNum = getTotalCollectNuts ();
-		if (nCurBigBoardNum > 1) {
+		int nTotalNuts = getTotalCollectNuts ();
+		if (nTotalNuts > 1) {
 			previewBigBoardMap_MultiNut ();
 			return;
 		}
-		if (nCurBigBoardNum == 0) {
+		if (nTotalNuts == 0) {
 			Debug.Log ("-------error!!--------");
 			return;
 		}
@@ -1121,9 +1114,9 @@ public partial class LevelDataMapUtil : MonoBehaviour
 					layer.Tiles [index] = tile;
 				}
 				tile.m_dirTag = tile.gameObject.tag;
-				Tile ltileElem = layerElem.Tiles [index];
-				if (ltileElem != null) {
-					ltileElem.m_dirTag = tile.m_dirTag;
+				Tile tileElem = layerElem.Tiles [index];
+				if (tileElem != null) {
+					tileElem.m_dirTag = tile.m_dirTag;
 				}
 
 				if (tileMap.m_dictTilesDir.ContainsKey (tile.m_dirTag)) {
@@ -1135,7 +1128,6 @@ public partial class LevelDataMapUtil : MonoBehaviour
 				}
 			}
 		}
-		int nDirLayerCout = tileMap.m_dictTilesDir.Count;
 		foreach (string key in tileMap.m_dictTilesDir.Keys) {
 			List<Tile> list = tileMap.m_dictTilesDir [key];
 
@@ -1165,16 +1157,16 @@ public partial class LevelDataMapUtil : MonoBehaviour
 					tile.m_nRow = j;
 					tile.m_nCol = i;
 
-					string _objStr = tile.gameObject.tag;
-					if (_objStr.Contains ("_fish")) {
+					string strObjTag = tile.gameObject.tag;
+					if (strObjTag.Contains ("_fish")) {
 						tile.m_enumPropType = enumPROPTYPE.PropType_FISH;
-					} else if (_objStr.Contains ("_V")) {
+					} else if (strObjTag.Contains ("_V")) {
 						tile.m_enumPropType = enumPROPTYPE.PropType_V;
-					} else if (_objStr.Contains ("_H")) {
+					} else if (strObjTag.Contains ("_H")) {
 						tile.m_enumPropType = enumPROPTYPE.PropType_H;
-					} else if (_objStr.Contains ("_T")) {
+					} else if (strObjTag.Contains ("_T")) {
 						tile.m_enumPropType = enumPROPTYPE.PropType_T;
-					} else if (_objStr.Contains ("_5")) {
+					} else if (strObjTag.Contains ("_5")) {
 						tile.m_enumPropType = enumPROPTYPE.PropType_5;
 					} else {
 						tile.m_enumPropType = enumPROPTYPE.PropType_NULL;
@@ -1586,9 +1578,9 @@ public partial class LevelDataMapUtil : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Always false on single-map levels but a big board of several boards, where only the window
-	/// in play counts. A map is cleared only when no nut1 is left on it, no bear tile remains, and,
-	/// for jam levels, every cell has jam or a meta tile.
+	/// Always false on a level with one map, unless it is a big board of several boards. Only the
+	/// cells in the window in play are checked. A map is cleared only when no nut1 is left on it,
+	/// no bear tile remains, and, for jam levels, every cell has jam or a meta tile.
 	/// </summary>
 	public bool isSubLevelTargetCompleted(){
 		if (m_nTotalSubLevelNum < 2 && m_nTotalSubBoardNum < 2) {
@@ -1602,8 +1594,8 @@ public partial class LevelDataMapUtil : MonoBehaviour
 		bool jamContainsKey = LevelTargetInfoLoader.getInstance().isLevelTargetType (m_nLevelID, "jam");
 		bool nutContainsKey = LevelTargetInfoLoader.getInstance().isLevelTargetType (m_nLevelID, "nut1");
 
-		int nCount = (int)(m_curTileMap.MapSize.x * m_curTileMap.MapSize.y - 1.0f);
-		for (int i = nCount; i >= 0; i--) {
+		int nLastIndex = (int)(m_curTileMap.MapSize.x * m_curTileMap.MapSize.y - 1.0f);
+		for (int i = nLastIndex; i >= 0; i--) {
 			if (!m_curTileMap.isInSubBoard (i / (int)m_curTileMap.MapSize.x, i % (int)m_curTileMap.MapSize.x)) {
 				continue;
 			}
@@ -1624,7 +1616,6 @@ public partial class LevelDataMapUtil : MonoBehaviour
 			if (tileBear != null) {
 				return false;
 			}
-			continue;
 		}
 		return true;
 	}

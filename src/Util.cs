@@ -66,9 +66,8 @@ public class Util
 
 		for (int n = 1; n < 10; n ++) {
 			strLevelName = string.Format ("level_{0:000}_{1}", nLevelID, n);
-			string strPngName = "levels/" + strLevelName;
-			bool bFlag = Resources.Load (strPngName) != null;
-			if (bFlag) {
+			string strResPath = "levels/" + strLevelName;
+			if (Resources.Load (strResPath) != null) {
 				strLevelNames.Add (strLevelName);
 			}
 		}
@@ -78,8 +77,7 @@ public class Util
 
 	public static string getInGameBackImage (int nLevelID)
 	{
-		string strFileName = "ui/maps/ingamebg_01";
-		return strFileName;
+		return "ui/maps/ingamebg_01";
 	}
 
 	public static string getLevelTipImage ()
@@ -227,8 +225,6 @@ public class Util
 					grid = new Grid (4, 3);
 				} else if (nGuideIndex == 2) {
 					grid = new Grid (4, 3);
-				} else {
-
 				}
 				break;
 			}
@@ -238,8 +234,6 @@ public class Util
 					grid = new Grid (3, 3);
 				} else if (nGuideIndex == 2) {
 					grid = new Grid (3, 3);
-				} else {
-					
 				}
 				break;
 			}
@@ -249,8 +243,6 @@ public class Util
 					grid = new Grid (3, 3);
 				} else if (nGuideIndex == 2) {
 					grid = new Grid (3, 3);
-				} else {
-					
 				}
 				break;
 			}
@@ -260,8 +252,6 @@ public class Util
 					grid = new Grid (4, 4);
 				} else if (nGuideIndex == 2) {
 					grid = new Grid (4, 4);
-				} else {
-					
 				}
 				break;
 			}
@@ -305,8 +295,7 @@ public class Util
 
 	public static string getGuide2PanelPath (int nLevelID, int nGuide2Index)
 	{
-		string strPath = "prefabs/Panel/GuidInfo2Panel";
-		return strPath;
+		return "prefabs/Panel/GuidInfo2Panel";
 	}
 
 	//add for restmove
@@ -362,14 +351,11 @@ public class Util
 		dicParams.Add ("max_passed_levelID", nMaxPassLevel);
 		dicParams.Add ("gameLevelID", structParam.nGameLevelID);
 		
-		bool bLevelFail = false;
 		// Event type is found by substring, so any ID containing "fail" or "win" gets the extra
 		// level fields.
-		bLevelFail = strEventID.Contains ("fail");
-		bool bLevelWin = false;
-		bLevelWin = strEventID.Contains ("win");
-		bool bStart = true;
-		bStart = strEventID.Contains ("startLevel_any");
+		bool bLevelFail = strEventID.Contains ("fail");
+		bool bLevelWin = strEventID.Contains ("win");
+		bool bStart = strEventID.Contains ("startLevel_any");
 		if (bLevelFail || bLevelWin || bStart) {
 			int levelfail = 0;
 			dic.Add ("level_fail_num", levelfail.ToString ());
