@@ -239,7 +239,7 @@ public class AudioManager : MonoBehaviour {
 	}
 
 	
-	public void PlaytwoUFOBlastSound() {
+	public void PlayTwoUFOBlastSound() {
 		AudioSource source = getSourceFromPool();
 		source.clip = mAudioClipDict["ufo_ufo_final_explode"];
 		source.Play();

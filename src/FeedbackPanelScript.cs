@@ -60,8 +60,8 @@ public class FeedbackPanelScript : PopPanel
                 Debug.Log(i);
                 for (int j = 0; j < starsContainer.childCount; j++)
                 {
-                    Transform stars = starsContainer.GetChild(j);
-                    stars.gameObject.SetActive((j <= i));
+                    Transform star = starsContainer.GetChild(j);
+                    star.gameObject.SetActive((j <= i));
                 }
                 break;
             }

@@ -86,9 +86,9 @@ public class LevelCompleteScript : PopPanel
 
     public void SetStarsCount(int count)
     {
-        for (int i = 0; i < starsContainer.transform.childCount; i++)
+        for (int i = 0; i < starsContainer.childCount; i++)
         {
-            Transform child = starsContainer.transform.GetChild(i);
+            Transform child = starsContainer.GetChild(i);
             child.gameObject.SetActive(i < count);
         }
     }

@@ -188,8 +188,7 @@ public class LevelDropParamLoader
 
         if (bExist)
         {
-            LEVELDROPPARAM levelDropParam = m_mapLevelDropParams[nLevelID];
-            return levelDropParam;
+            return m_mapLevelDropParams[nLevelID];
         }
         else
         {
@@ -247,8 +246,7 @@ public class LevelDropParamLoader
         if (bExist)
         {
             LEVELDROPPARAM levelDropParam = m_mapLevelDropParams[nLevelID];
-            float fRet = (float)nScore / levelDropParam.fTotalScore;
-            return fRet;
+            return (float)nScore / levelDropParam.fTotalScore;
         }
         else
         {
@@ -270,17 +268,17 @@ public class LevelDropParamLoader
             {
                 case 1:
                     {
-                        fRet = (float)levelDropParam.fStar1Score / levelDropParam.fTotalScore;
+                        fRet = levelDropParam.fStar1Score / levelDropParam.fTotalScore;
                     }
                     break;
                 case 2:
                     {
-                        fRet = (float)levelDropParam.fStar2Score / levelDropParam.fTotalScore;
+                        fRet = levelDropParam.fStar2Score / levelDropParam.fTotalScore;
                     }
                     break;
                 case 3:
                     {
-                        fRet = (float)levelDropParam.fStar3Score / levelDropParam.fTotalScore;
+                        fRet = levelDropParam.fStar3Score / levelDropParam.fTotalScore;
                     }
                     break;
             }

@@ -85,12 +85,12 @@ public class LevelTargetInfoLoader
 
             tempData = rowValues[1];
 			// Any non-zero value turns the goal on.
-			levelTargetInfo.bJam = int.Parse(tempData) == 0 ? false : true;
+			levelTargetInfo.bJam = int.Parse(tempData) != 0;
 			if (levelTargetInfo.bJam)
 				levelTargetInfo.m_listTargetIcons.Add("jam");
 
 			tempData = rowValues[2];
-			levelTargetInfo.bBear = int.Parse(tempData) == 0 ? false : true;
+			levelTargetInfo.bBear = int.Parse(tempData) != 0;
 			if (levelTargetInfo.bBear)
 				levelTargetInfo.m_listTargetIcons.Add("bear");
 
@@ -137,11 +137,11 @@ public class LevelTargetInfoLoader
     /// </summary>
     public bool isLevelTargetType(int nLevelID, string strTag)
     {
-        string str = getTargetKeyByTag(strTag);
+        string strKey = getTargetKeyByTag(strTag);
         List<string> list = getTargetKeysByLevelID(nLevelID);
         for (int i = 0; list != null && i < list.Count; i++)
         {
-            if (str == list[i])
+            if (strKey == list[i])
             {
                 return true;
             }
@@ -162,8 +162,8 @@ public class LevelTargetInfoLoader
         return false;
     }
     /// <summary>
-    /// Maps an in-game tag to a goal key. Any tag containing "bear" maps to "bear", so "elemBear"
-    /// never reaches its own check and also maps to "bear". Unmatched tags return an empty string.
+    /// Maps an in-game tag to a goal key. Any tag containing "bear" (lower case) maps to "bear"; "elemBear"
+    /// does not contain it and maps to "elemBear". Unmatched tags return an empty string.
     /// </summary>
     public string getTargetKeyByTag(string strTag)
     {

@@ -775,7 +775,7 @@ namespace SODA
 				{
 					SodaUtil.useSodaBottle(tile);
 				}
-				if ((int)tile.m_enumRewardPropType != 0)
+				if (tile.m_enumRewardPropType != enumPROPTYPE.PropType_NULL)
 				{
 					Tile prop = SodaUtil.getTileByTag(tile.getRewardPropTag());
 					prop.m_enumPropType = tile.m_enumRewardPropType;
@@ -889,7 +889,7 @@ namespace SODA
 		public void scaleTileAnimation(GameObject go)
 		{
 			Tile tile = go.GetComponent<Tile>();
-			if (tile != null && (int)tile.m_enumPropType == 0)
+			if (tile != null && tile.m_enumPropType == enumPROPTYPE.PropType_NULL)
 			{
 				SodaUtil.markTileNeedRemove(ref tile);
 				return;
@@ -918,7 +918,7 @@ namespace SODA
 				if (t == null || !t.m_bUsedProp5Flag)
 					continue;
 				t.m_bUsedProp5Flag = false;
-				if ((int)t.m_enumPropType != 0)
+				if (t.m_enumPropType != enumPROPTYPE.PropType_NULL)
 					SodaUtil.useProp(t);
 			}
 		}
@@ -1175,7 +1175,7 @@ namespace SODA
 
 		public void delayPlayTwoUFOBlastSound(float fDelay)
 		{
-			delayDo(fDelay, delegate { AudioManager.instance.PlaytwoUFOBlastSound(); }, false);
+			delayDo(fDelay, delegate { AudioManager.instance.PlayTwoUFOBlastSound(); }, false);
 		}
 
 		// ---------------- the opening ----------------
