@@ -5102,7 +5102,7 @@ namespace SODA
                     else if (tileOri.m_strTag.Contains(strProp5Tag) && !tileOri.m_strTag.Contains("_5"))
                     {
                         tileDes = getTileByTag(strPropTTag);
-                        tileDes.m_enumPropType = propT.m_enumPropType;
+                        tileDes.m_enumPropType = enumPROPTYPE.PropType_T;
                         tileDes.m_bStableFlag = false;
                         tileOri.m_useProp5ReplaceProp = tileDes;
                         useProp5(prop5, tileOri);
@@ -5269,7 +5269,7 @@ namespace SODA
                     else if (tileOri.m_strTag.Contains(strProp5Tag) && !tileOri.m_strTag.Contains("_5"))
                     {
                         tileDes = getTileByTag(strPropFishTag);
-                        tileDes.m_enumPropType = propFISH.m_enumPropType;
+                        tileDes.m_enumPropType = enumPROPTYPE.PropType_FISH;
                         tileDes.m_bStableFlag = false;
                         tileOri.m_useProp5ReplaceProp = tileDes;
                         useProp5(prop5, tileOri);
